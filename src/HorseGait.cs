@@ -1,0 +1,6 @@
+public enum HorseGait
+{
+    Walk,
+    Trot,
+    Gallop
+}

@@ -1,0 +1,5 @@
+public enum PalStates
+{
+    Stand,
+    FollowPlayer
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+// Simple project information display.
+
+public class Readme : ScriptableObject
+{
+    public Texture2D icon;
+    public string title;
+    public Section[] sections;
+    public bool loadedLayout;
+
+    [System.Serializable]
+    public class Section
+    {
+        public string heading, text, linkText, url;
+    }
+}
