@@ -1,6 +1,0 @@
-public enum HorseGait
-{
-    Walk,
-    Trot,
-    Gallop
-}

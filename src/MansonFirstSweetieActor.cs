@@ -1,0 +1,7 @@
+public class MansonFirstSweetieActor : Actor
+{
+    protected override void SelectSpeech()
+    {
+        ShowSpeech("Sweetie");
+    }
+}

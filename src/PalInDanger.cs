@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class PalInDanger : PalBehaviour
+{
+    [SerializeField] private float fleeDistance = 10f;
+
+    private Transform Enemy;
+
+    protected override void Start()
+    {
+        base.Start();
+        Enemy = FindAnyObjectByType<EnemyManager>().transform;
+    }
+
+    protected override void LiteUpdate()
+    {
+        Vector3 away = transform.position - Enemy.position;
+        away.y = 0;
+        AgentMove.isHaste = true;
+        AgentMove.GoToPoint(transform.position + away.normalized * fleeDistance);
+    }
+}

@@ -1,0 +1,298 @@
+// Stand-in for Unity (physics: colliders, queries, layers, Rigidbody, Collision, joints): a plain replacement so the game's scripts build and run outside the engine.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+    public enum ConfigurableJointMotion { Locked, Limited, Free }
+
+    public struct LayerMask
+    {
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", "Select" };
+        public int value;
+        public static implicit operator int(LayerMask mask) => mask.value;
+        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
+        public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
+        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
+        public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point, normal;
+        public float distance;
+        public Collider collider;
+        public Transform transform => collider?.transform;
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+    }
+
+    // Shapes are tested in their transform's space: boxes as oriented boxes, spheres as spheres. No contacts are simulated.
+    public abstract class Collider : Component
+    {
+        public bool enabled = true, isTrigger;
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
+        public abstract Bounds bounds { get; }
+        public abstract Vector3 ClosestPoint(Vector3 position);
+        internal abstract bool Hit(Vector3 o, Vector3 d, float r, out float t, out Vector3 n);
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center, size = Vector3.one;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 x = transform.TransformVector(new Vector3(size.x, 0, 0)), y = transform.TransformVector(new Vector3(0, size.y, 0)), z = transform.TransformVector(new Vector3(0, 0, size.z));
+                return new Bounds(transform.TransformPoint(center), new Vector3(Abs(x.x) + Abs(y.x) + Abs(z.x), Abs(x.y) + Abs(y.y) + Abs(z.y), Abs(x.z) + Abs(y.z) + Abs(z.z)));
+            }
+        }
+
+        static float Abs(float f) => Mathf.Abs(f);
+
+        public override Vector3 ClosestPoint(Vector3 position)
+        {
+            Vector3 p = transform.InverseTransformPoint(position) - center;
+            for (int i = 0; i < 3; i++)
+            {
+                p[i] = Mathf.Clamp(p[i], -size[i] / 2, size[i] / 2);
+            }
+            return transform.TransformPoint(center + p);
+        }
+
+        internal override bool Hit(Vector3 o, Vector3 d, float r, out float t, out Vector3 n)
+        {
+            Vector3 a = transform.InverseTransformPoint(o) - center, b = transform.InverseTransformPoint(o + d) - center - a, s = transform.lossyScale;
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            n = -d;
+            for (int i = 0; i < 3; i++)
+            {
+                float h = size[i] / 2 + r / Abs(s[i]);
+                if (Abs(b[i]) < 1e-9f)
+                {
+                    if (Abs(a[i]) > h)
+                    {
+                        far = -1;
+                    }
+                    continue;
+                }
+                float t1 = (-h - a[i]) / b[i], t2 = (h - a[i]) / b[i], side = -1;
+                if (t1 > t2)
+                {
+                    (t1, t2, side) = (t2, t1, 1);
+                }
+                if (t1 > near)
+                {
+                    near = t1;
+                    Vector3 axis = Vector3.zero;
+                    axis[i] = side;
+                    n = transform.rotation * axis;
+                }
+                far = Mathf.Min(far, t2);
+            }
+            t = near;
+            return near <= far && far >= 0;
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center;
+        public float radius = 0.5f;
+        Vector3 Center => transform.TransformPoint(center);
+        float Radius => radius * Mathf.Max(Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y)), Mathf.Abs(transform.lossyScale.z));
+        public override Bounds bounds => new Bounds(Center, Vector3.one * Radius * 2);
+
+        public override Vector3 ClosestPoint(Vector3 position)
+        {
+            Vector3 d = position - Center;
+            return d.magnitude <= Radius ? position : Center + d.normalized * Radius;
+        }
+
+        internal override bool Hit(Vector3 o, Vector3 d, float r, out float t, out Vector3 n)
+        {
+            Vector3 m = o - Center;
+            float R = Radius + r, b = Vector3.Dot(m, d), c = m.sqrMagnitude - R * R, disc = b * b - c;
+            t = -b - Mathf.Sqrt(Mathf.Max(disc, 0));
+            n = (o + d * t - Center).normalized;
+            return disc >= 0 && (c <= 0 || b < 0);
+        }
+    }
+
+    public static class Physics
+    {
+        public const int AllLayers = -1, DefaultRaycastLayers = -5;
+        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+
+        // Hits of a ray (r = 0) or a swept sphere; a ray starting inside a collider misses it, a sphere overlapping at the start hits at distance 0.
+        static IEnumerable<RaycastHit> Cast(Vector3 o, Vector3 d, float r, float max, int mask)
+        {
+            d = d.normalized;
+            foreach (Collider c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
+            {
+                if (c.enabled && (mask >> c.gameObject.layer & 1) != 0 && c.Hit(o, d, r, out float t, out Vector3 n) && t <= max && (t >= 0 || r > 0))
+                {
+                    yield return t < 0
+                        ? new RaycastHit { collider = c, normal = -d }
+                        : new RaycastHit { collider = c, distance = t, normal = n, point = r > 0 ? c.ClosestPoint(o + d * t) : o + d * t };
+                }
+            }
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            hitInfo = Cast(origin, direction, 0, maxDistance, layerMask).OrderBy(h => h.distance).FirstOrDefault();
+            return hitInfo.collider != null;
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Cast(origin, direction, 0, maxDistance, layerMask).ToArray();
+
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Cast(origin, direction, radius, maxDistance, layerMask).ToArray();
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
+            Object.FindObjectsByType<Collider>(FindObjectsSortMode.None)
+                .Where(c => c.enabled && (layerMask >> c.gameObject.layer & 1) != 0 && (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+
+        internal static void Step(float dt)
+        {
+            foreach (Rigidbody rb in Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None))
+            {
+                rb.Step(dt);
+            }
+        }
+    }
+
+    // Plain bodies: no gravity, no contacts; the inertia tensor is taken as (mass, mass, mass).
+    public class Rigidbody : Component
+    {
+        public float mass = 1, linearDamping, angularDamping = 0.05f;
+        public Vector3 linearVelocity, angularVelocity, centerOfMass;
+        public bool isKinematic, useGravity = true, automaticCenterOfMass = true;
+        public CollisionDetectionMode collisionDetectionMode;
+        public RigidbodyConstraints constraints;
+
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Vector3 worldCenterOfMass => position + rotation * centerOfMass;
+        public void MovePosition(Vector3 p) => position = p;
+        public void MoveRotation(Quaternion r) => rotation = r;
+        public Vector3 GetPointVelocity(Vector3 worldPoint) => linearVelocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
+
+        Vector3 Change(Vector3 f, ForceMode mode) =>
+            mode == ForceMode.Force ? f * (Time.fixedDeltaTime / mass) : mode == ForceMode.Acceleration ? f * Time.fixedDeltaTime : mode == ForceMode.Impulse ? f / mass : f;
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (!isKinematic)
+            {
+                linearVelocity += Change(force, mode);
+            }
+        }
+
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        {
+            if (!isKinematic)
+            {
+                angularVelocity += Change(torque, mode);
+            }
+        }
+
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(rotation * force, mode);
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(rotation * torque, mode);
+
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+        {
+            AddForce(force, mode);
+            AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
+        }
+
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0, ForceMode mode = ForceMode.Force)
+        {
+            Vector3 d = worldCenterOfMass - (explosionPosition - Vector3.up * upwardsModifier);
+            if (explosionRadius <= 0 || d.magnitude <= explosionRadius)
+            {
+                AddForce(d.normalized * explosionForce * (explosionRadius > 0 ? 1 - d.magnitude / explosionRadius : 1), mode);
+            }
+        }
+
+        // One fixed step: damping, then velocity moves and turns the body (angular speed capped at Unity's default 50 rad/s).
+        internal void Step(float dt)
+        {
+            if (isKinematic)
+            {
+                return;
+            }
+            linearVelocity *= 1 / (1 + linearDamping * dt);
+            angularVelocity = Vector3.ClampMagnitude(angularVelocity * (1 / (1 + angularDamping * dt)), 50);
+            position += linearVelocity * dt;
+            if (angularVelocity != Vector3.zero)
+            {
+                rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * rotation;
+            }
+        }
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point;
+    }
+
+    // The stand-in's constructor: the host builds the collision the receiver reads (the other collider, relative velocity, contact point, impulse).
+    public class Collision
+    {
+        public Collision(Collider collider, Vector3 relativeVelocity, Vector3 point, Vector3? impulse = null)
+        {
+            this.collider = collider;
+            this.relativeVelocity = relativeVelocity;
+            contacts = new[] { new ContactPoint { point = point } };
+            this.impulse = impulse ?? relativeVelocity * (rigidbody ? rigidbody.mass : 1);
+        }
+
+        public Collider collider { get; }
+        public Vector3 relativeVelocity { get; }
+        public Vector3 impulse { get; }
+        public ContactPoint[] contacts { get; }
+        public ContactPoint GetContact(int index) => contacts[index];
+        public Rigidbody rigidbody => collider.attachedRigidbody;
+        public GameObject gameObject => rigidbody ? rigidbody.gameObject : collider.gameObject;
+        public Transform transform => gameObject.transform;
+    }
+
+    public struct JointDrive
+    {
+        public float positionSpring, positionDamper, maximumForce;
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody;
+        public Vector3 anchor, connectedAnchor;
+        public bool autoConfigureConnectedAnchor = true;
+    }
+
+    public class ConfigurableJoint : Joint
+    {
+        public ConfigurableJointMotion xMotion, yMotion, zMotion, angularXMotion, angularYMotion, angularZMotion;
+        public JointDrive xDrive, yDrive, zDrive, slerpDrive;
+        public Quaternion targetRotation = Quaternion.identity;
+        public Vector3 targetPosition;
+    }
+
+    public class FixedJoint : Joint
+    {
+    }
+
+    public class CharacterJoint : Joint
+    {
+    }
+}
