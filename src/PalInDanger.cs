@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PalInDanger : PalBehaviour
 {
-    [SerializeField] private float fleeDistance = 10f;
+    [SerializeField] private float safeDistance = 15f;
 
     private Transform Enemy;
 
@@ -17,6 +17,9 @@ public class PalInDanger : PalBehaviour
         Vector3 away = transform.position - Enemy.position;
         away.y = 0;
         AgentMove.isHaste = true;
-        AgentMove.GoToPoint(transform.position + away.normalized * fleeDistance);
+        if (away.magnitude < safeDistance)
+        {
+            AgentMove.GoToPoint(transform.position + away.normalized * (safeDistance - away.magnitude));
+        }
     }
 }

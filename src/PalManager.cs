@@ -7,7 +7,7 @@ public class PalManager : MonoBehaviour
     public Rigidbody Bone;
 
     private NavMeshAgent agent;
-    private PalBehaviour[] stopped = new PalBehaviour[0];
+    private PalBehaviour[] stopped;
 
     private void Start()
     {

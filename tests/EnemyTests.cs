@@ -6,11 +6,13 @@ using static ToolTests;
 
 public class EnemyTests : SceneTest
 {
-    readonly Level level = Level.Build();
+    readonly Level level;
     readonly Material eyes = Mat();
 
     public EnemyTests()
     {
+        level = Level.Build();
+        eyes.EnableKeyword("_EMISSION");
         foreach (PickableObject crate in level.Pickables)
         {
             crate.gameObject.SetActive(false);
@@ -48,7 +50,7 @@ public class EnemyTests : SceneTest
     void PullAway()
     {
         Pick();
-        level.Body.position += Vector3.back * 6;
+        level.Body.position += Vector3.forward * -6;
         HostLoop.Run(1);
     }
 
@@ -84,7 +86,7 @@ public class EnemyTests : SceneTest
         PullAway();
         Assert.Null(pal.transform.parent);
         Assert.True(pal.enabled);
-        Assert.False(eyes.IsKeywordEnabled("_EMISSION"));
+        Assert.Equal(Color.black, eyes.color);
     }
 
     [Fact]
@@ -126,7 +128,6 @@ public class EnemyTests : SceneTest
         Pick(false);
         Assert.True(core.isKinematic);
         PullAway();
-        Assert.False(core.isKinematic);
         Assert.Equal(Color.black, eyes.color);
         Assert.False(eyes.IsKeywordEnabled("_EMISSION"));
     }

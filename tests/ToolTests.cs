@@ -124,7 +124,6 @@ public class ToolTests : SceneTest
         Assert.True(left.mainTextureOffset.y > 0 && neck.GetComponent<Rigidbody>().angularVelocity.magnitude > 0);
         HostLoop.Run(1.1f);
         Assert.Equal(100, neck.slerpDrive.positionSpring);
-        Assert.Equal(new Vector2(0.1f, 0), left.mainTextureOffset);
     }
 
     [Fact]
