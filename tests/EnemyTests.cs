@@ -8,6 +8,7 @@ public class EnemyTests : SceneTest
 {
     readonly Level level;
     readonly Material eyes = Mat();
+    Rigidbody core;
 
     public EnemyTests()
     {
@@ -18,8 +19,6 @@ public class EnemyTests : SceneTest
             crate.gameObject.SetActive(false);
         }
     }
-
-    Rigidbody core;
 
     // A pickable part (the player's Pick takes the one straight ahead) under parent.
     static Rigidbody Part(Transform parent, Vector3 pos, params object[] fields)
@@ -152,9 +151,12 @@ public class EnemyTests : SceneTest
         HostLoop.Run(0.5f);
         Assert.True(enemy.linearVelocity.z < 0);
         Assert.True(enemy.transform.forward.z < -0.9f, enemy.transform.forward.ToString());
-        int side = enemy.GetComponent<Animator>().GetBool("left") ? 0 : 1;
-        hands[side].SendMessage("OnTriggerEnter", player);
+        foreach (Rigidbody hand in hands)
+        {
+            hand.SendMessage("OnTriggerEnter", player);
+        }
         Assert.True(level.Move.enabled);
+        int side = enemy.GetComponent<Animator>().GetBool("left") ? 0 : 1;
         enemy.SendMessage(side == 0 ? "LeftAtack" : "RightAtack", 1);
         hands[side].SendMessage("OnTriggerEnter", player);
         Assert.False(level.Move.enabled);

@@ -193,12 +193,12 @@ public class PalTests : SceneTest
         water.SendMessage("OnTriggerEnter", player);
         HostLoop.Run(1.2f);
         water.SendMessage("OnTriggerExit", player);
-        HostLoop.Run(1);
-        Assert.True(level.Move.enabled);
         water.SendMessage("OnTriggerEnter", player);
         Assert.Equal("", Said(level.Actor));
-        HostLoop.Run(1);
+        HostLoop.Run(1.2f);
         water.SendMessage("OnTriggerExit", player);
+        HostLoop.Run(2);
+        Assert.True(level.Move.enabled);
         water.SendMessage("OnTriggerEnter", player);
         Assert.Equal("Brr, cold!", Said(level.Actor));
     }

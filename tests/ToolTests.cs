@@ -149,9 +149,9 @@ public class ToolTests : SceneTest
         Add<SplineRiverSound>(Vector3.zero, "riverPath", path, "riverSource", source);
         HostLoop.Frame();
         Near(new Vector3(4, 0, 0), source.transform.position);
-        player.transform.position = new Vector3(13, 0, 5);
+        player.transform.position = new Vector3(12, 0, 14);
         HostLoop.Frame();
-        Near(new Vector3(10, 0, 5), source.transform.position);
+        Near(new Vector3(10, 0, 10), source.transform.position);
     }
 
     [Fact]
@@ -214,5 +214,6 @@ public class ToolTests : SceneTest
         Vector3 v = body.linearVelocity;
         Assert.True(v.x > 0 && v.z > 0 && v.y > 0, v.ToString());
         Assert.InRange(body.rotation.eulerAngles.y, 20, 45);
+        Near(Vector3.up, body.transform.up);
     }
 }
