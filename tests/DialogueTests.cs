@@ -1,16 +1,10 @@
 using System.Collections.Generic;
-using System.Reflection;
-using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
 public class DialogueTests : SceneTest
 {
-    // The line an actor's speech box shows.
-    static string Said(Actor a) =>
-        ((Speech)typeof(Actor).GetField("speech", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(a)).GetComponent<TMP_Text>().text;
-
     static Collider Body(string tag)
     {
         var g = new GameObject(tag);

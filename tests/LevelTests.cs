@@ -6,19 +6,6 @@ using Xunit;
 
 public class LevelTests : SceneTest
 {
-    static T Add<T>(params object[] fields) where T : Behaviour
-    {
-        var g = new GameObject(typeof(T).Name);
-        g.SetActive(false);
-        T c = g.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2)
-        {
-            HostLoop.Set(c, (string)fields[i], fields[i + 1]);
-        }
-        g.SetActive(true);
-        return c;
-    }
-
     static void Press(InputControl key)
     {
         key.Set(1);
@@ -53,18 +40,18 @@ public class LevelTests : SceneTest
     {
         Level l = Level.Build();
         PlayerPrefs.SetInt("LastCheckpoint", 0);
-        Add<GameInitializer>("StartCheckpoint", 1, "PlayerRB", l.Body, "whiteScreen", l.WhiteScreen);
+        Add<GameInitializer>(Vector3.zero, "StartCheckpoint", 1, "PlayerRB", l.Body, "whiteScreen", l.WhiteScreen);
         HostLoop.Run(0.05f);
         Assert.True(Vector3.Distance(l.Checkpoints[1].transform.position, l.Body.position) < 0.1f);
         Assert.Equal(1, PlayerPrefs.GetInt("LastCheckpoint"));
 
         PlayerPrefs.SetInt("LastCheckpoint", 3);
-        Add<GameInitializer>("PlayerRB", l.Body, "whiteScreen", l.WhiteScreen);
+        Add<GameInitializer>(Vector3.zero, "PlayerRB", l.Body, "whiteScreen", l.WhiteScreen);
         HostLoop.Run(0.05f);
         Assert.True(Vector3.Distance(l.Checkpoints[1].transform.position, l.Body.position) < 0.1f);
 
         PlayerPrefs.SetInt("MansonCheckpoint", 2);
-        Add<GameInitializer>();
+        Add<GameInitializer>(Vector3.zero);
         HostLoop.Frame();
         Assert.Equal("MansonFirst", SceneManager.GetActiveScene().name);
     }
@@ -156,7 +143,7 @@ public class LevelTests : SceneTest
     {
         Level l = Level.Build();
         HostLoop.Run(2.5f);
-        var finale = Add<FinaleForNow>("whiteScreen", l.WhiteScreen);
+        var finale = Add<FinaleForNow>(Vector3.zero, "whiteScreen", l.WhiteScreen);
         finale.SendMessage("OnTriggerEnter", l.Player.GetComponent<Collider>());
         Assert.True(l.Move.isLocked);
         Assert.True(l.WhiteScreen.gameObject.activeSelf);

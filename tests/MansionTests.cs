@@ -6,6 +6,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.Playables;
 using Xunit;
 using static PalTests;
+using static SceneTest;
 
 // The mansion around the first level's player: its actors, the pal, the golem (built hidden, as the cutscene shows it), the faces,
 // the chimney, a stool and the cutscene. The level's crates and GameInitializer belong to the snowy level, not here.

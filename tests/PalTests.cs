@@ -1,7 +1,4 @@
-using System;
 using System.Linq;
-using System.Reflection;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
@@ -12,34 +9,6 @@ public class PalTests : SceneTest
 
     // Built here: field initializers would run before SceneTest's Reset.
     public PalTests() => level = Level.Build();
-
-    // A GameObject under parent at a local position (a root is built inactive), with components of the given types.
-    internal static GameObject Make(string name, Transform parent, Vector3 at, params Type[] types)
-    {
-        var g = new GameObject(name);
-        g.SetActive(parent != null);
-        g.transform.SetParent(parent, false);
-        g.transform.localPosition = at;
-        foreach (Type t in types)
-        {
-            g.AddComponent(t);
-        }
-        return g;
-    }
-
-    // The scene's serialization: name/value pairs set on c's fields.
-    internal static T Set<T>(T c, params object[] fields)
-    {
-        for (int i = 0; i < fields.Length; i += 2)
-        {
-            HostLoop.Set(c, (string)fields[i], fields[i + 1]);
-        }
-        return c;
-    }
-
-    // The line the actor's speech box shows.
-    internal static string Said(Actor actor) =>
-        ((Speech)typeof(Actor).GetField("speech", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(actor)).GetComponent<TMP_Text>().text ?? "";
 
     // The pal (Sweetie, tagged "Pal") at pos: agent, AgentMove, hooves on the ground, head, kinematic bone; wandering, not in danger.
     internal static PalManager Pal(Vector3 pos)

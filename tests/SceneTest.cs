@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -10,4 +14,41 @@ public abstract class SceneTest
     {
         HostLoop.Reset();
     }
+
+    // A GameObject under parent at a local position (a root is built inactive), with components of the given types.
+    internal static GameObject Make(string name, Transform parent, Vector3 at, params Type[] types)
+    {
+        var g = new GameObject(name);
+        g.SetActive(parent != null);
+        g.transform.SetParent(parent, false);
+        g.transform.localPosition = at;
+        foreach (Type t in types)
+        {
+            g.AddComponent(t);
+        }
+        return g;
+    }
+
+    // The scene's serialization: name/value pairs set on c's fields.
+    internal static T Set<T>(T c, params object[] fields)
+    {
+        for (int i = 0; i < fields.Length; i += 2)
+        {
+            HostLoop.Set(c, (string)fields[i], fields[i + 1]);
+        }
+        return c;
+    }
+
+    // A T on a new root at pos, activated once built: the Types in fields are added first, then the name/value pairs are set.
+    internal static T Add<T>(Vector3 pos, params object[] fields) where T : Component
+    {
+        GameObject g = Make(typeof(T).Name, null, pos, fields.OfType<Type>().ToArray());
+        T c = Set(g.AddComponent<T>(), fields.Where(f => !(f is Type)).ToArray());
+        g.SetActive(true);
+        return c;
+    }
+
+    // The line the actor's speech box shows.
+    internal static string Said(Actor actor) =>
+        ((Speech)typeof(Actor).GetField("speech", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(actor)).GetComponent<TMP_Text>().text ?? "";
 }

@@ -1,35 +1,9 @@
-using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
 public class ToolTests : SceneTest
 {
-    // A component on a new GameObject at pos, built inactive: Types in fields are added first, then name/value pairs are set.
-    internal static T Add<T>(Vector3 pos, params object[] fields) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        go.transform.position = pos;
-        for (int i = 0; i < fields.Length; i++)
-        {
-            if (fields[i] is Type t)
-            {
-                go.AddComponent(t);
-            }
-        }
-        T c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i++)
-        {
-            if (fields[i] is string f)
-            {
-                HostLoop.Set(c, f, fields[++i]);
-            }
-        }
-        go.SetActive(true);
-        return c;
-    }
-
     internal static Transform Child(Transform parent, Vector3 pos)
     {
         var t = new GameObject("point").transform;
