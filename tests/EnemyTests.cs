@@ -160,5 +160,8 @@ public class EnemyTests : SceneTest
         enemy.SendMessage(side == 0 ? "LeftAtack" : "RightAtack", 1);
         hands[side].SendMessage("OnTriggerEnter", player);
         Assert.False(level.Move.enabled);
+        Assert.True(level.Body.linearVelocity.magnitude > 5);
+        HostLoop.Run(2.1f);
+        Assert.True(level.Move.enabled);
     }
 }

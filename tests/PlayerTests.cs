@@ -51,6 +51,17 @@ public class PlayerTests : SceneTest
         Assert.True(Flat(l.Body.linearVelocity) > 6);
     }
 
+    // Job 4's floor follower: a part under the body turns its up to the slope beneath it.
+    [Fact]
+    public void FloorFollowerTiltsToSlope()
+    {
+        Transform slope = Add<BoxCollider>(new Vector3(50, 0.5f, 0), "size", new Vector3(4, 1, 4)).transform;
+        slope.rotation = Quaternion.Euler(20, 0, 0);
+        FollowingFloor floor = Add<FollowingFloor>(new Vector3(50, 1.5f, 0));
+        HostLoop.Run(1);
+        Assert.True(Vector3.Angle(floor.transform.up, slope.up) < 1);
+    }
+
     // Job 5 (and the copies of issue 8): Pick takes a crate ahead, which follows the aim with its line while the pivot leans to it;
     // letting go drops it.
     [Fact]
