@@ -11,10 +11,8 @@ namespace UnityEngine
         static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
         public static void SetInt(string key, int value) => prefs[key] = value;
         public static void SetFloat(string key, float value) => prefs[key] = value;
-        public static void SetString(string key, string value) => prefs[key] = value;
         public static int GetInt(string key, int defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+        public static float GetFloat(string key) => prefs.TryGetValue(key, out object v) && v is float f ? f : 0;
         public static bool HasKey(string key) => prefs.ContainsKey(key);
         public static void DeleteKey(string key) => prefs.Remove(key);
         public static void DeleteAll() => prefs.Clear();
@@ -75,7 +73,7 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0)
+        public static void DrawLine(Vector3 start, Vector3 end, Color color)
         {
         }
     }
@@ -122,21 +120,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class TooltipAttribute : Attribute
-    {
-        public TooltipAttribute(string tooltip)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public RequireComponent(Type type)
-        {
-        }
-    }
-
     public sealed class ExecuteInEditMode : Attribute
     {
     }
@@ -144,19 +127,16 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
-
     public struct Scene
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
     }
 
-    // LoadScene takes effect at the end of the frame: the scene's objects are destroyed, the named scene becomes active, sceneLoaded is raised.
+    // LoadScene takes effect at the end of the frame: the scene's objects are destroyed, the named scene becomes active.
     public static class SceneManager
     {
         public static List<string> scenesInBuild = new List<string>();
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
         static Scene active;
         static Scene? pending;
 
@@ -170,19 +150,17 @@ namespace UnityEngine.SceneManagement
             if (pending is Scene s)
             {
                 pending = null;
-                foreach (GameObject g in GameObject.scene.Where(g => g.transform.parent == null && !g.keep).ToArray())
+                foreach (GameObject g in GameObject.scene.Where(g => g.transform.parent == null).ToArray())
                 {
                     g.Kill();
                 }
                 active = s;
-                sceneLoaded?.Invoke(s, LoadSceneMode.Single);
             }
         }
 
         internal static void Reset()
         {
             pending = null;
-            sceneLoaded = null;
             active = new Scene { name = scenesInBuild.Count > 0 ? scenesInBuild[0] : "" };
         }
     }

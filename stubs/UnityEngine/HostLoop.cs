@@ -171,14 +171,14 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { owner = owner, root = routine };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             coroutines.Add(c);
             Step(c);
             return c;
         }
 
-        // Runs a coroutine to its next yield; a yielded IEnumerator (or CustomYieldInstruction) runs nested.
+        // Runs a coroutine to its next yield; a yielded IEnumerator runs nested.
         static void Step(Coroutine c)
         {
             while (!c.done)
@@ -223,7 +223,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -236,7 +235,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal int frame;
@@ -252,22 +250,5 @@ namespace UnityEngine
 
     public sealed class WaitForFixedUpdate : YieldInstruction
     {
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset()
-        {
-        }
-    }
-
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) => until = Time.realtimeSinceStartup + time;
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
 }

@@ -61,14 +61,8 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public void Set(Vector2 value)
-        {
-            next = value;
-        }
-
         public bool isPressed => Get(false).magnitude >= 0.5f;
         public bool wasPressedThisFrame => isPressed && Get(true).magnitude < 0.5f;
-        public bool wasReleasedThisFrame => !isPressed && Get(true).magnitude >= 0.5f;
     }
 
     public class InputDevice : InputControl
@@ -134,13 +128,13 @@ namespace UnityEngine.InputSystem
         public string name { get; }
         public InputActionType type { get; }
         public bool enabled { get; private set; }
-        public event Action<CallbackContext> started, performed, canceled;
+        public event Action<CallbackContext> performed;
         readonly List<Dictionary<string, InputControl>> bindings = new List<Dictionary<string, InputControl>>();
         Vector2 value;
         InputControl control;
         bool pressed, down, up;
 
-        public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
+        public InputAction(string name, InputActionType type, string binding)
         {
             this.name = name;
             this.type = type;
@@ -208,26 +202,13 @@ namespace UnityEngine.InputSystem
             {
                 if (down)
                 {
-                    started?.Invoke(ctx);
                     performed?.Invoke(ctx);
                 }
-                if (up)
-                {
-                    canceled?.Invoke(ctx);
-                }
                 return;
-            }
-            if (value != Vector2.zero && old == Vector2.zero)
-            {
-                started?.Invoke(ctx);
             }
             if (value != old && value != Vector2.zero)
             {
                 performed?.Invoke(ctx);
-            }
-            if (value == Vector2.zero && old != Vector2.zero)
-            {
-                canceled?.Invoke(ctx);
             }
         }
 
@@ -246,13 +227,8 @@ namespace UnityEngine.InputSystem
             {
                 enabled = false;
                 InputSystem.enabled.Remove(this);
-                bool active = value != Vector2.zero;
                 value = Vector2.zero;
                 pressed = down = up = false;
-                if (active)
-                {
-                    canceled?.Invoke(new CallbackContext(this, control));
-                }
             }
         }
 
@@ -266,7 +242,6 @@ namespace UnityEngine.InputSystem
             public InputAction action { get; }
             public InputControl control { get; }
             public CallbackContext(InputAction action, InputControl control) { this.action = action; this.control = control; }
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
         }
     }
 
@@ -274,9 +249,9 @@ namespace UnityEngine.InputSystem
     {
         public string name { get; }
         public List<InputAction> actions { get; } = new List<InputAction>();
-        public InputActionMap(string name = null) { this.name = name; }
+        public InputActionMap(string name) { this.name = name; }
 
-        public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
+        public InputAction AddAction(string name, InputActionType type, string binding = null)
         {
             var a = new InputAction(name, type, binding);
             actions.Add(a);
@@ -291,14 +266,13 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, Space, Escape, Delete, LeftShift, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z }
+    public enum KeyCode { Delete, LeftShift, C, T, U }
 
     public static class Input
     {
         static InputControl Key(string name) => Keyboard.current[name];
         public static bool GetKey(KeyCode key) => Key(key.ToString()).isPressed;
         public static bool GetKeyDown(KeyCode key) => Key(key.ToString()).wasPressedThisFrame;
-        public static bool GetKeyUp(KeyCode key) => Key(key.ToString()).wasReleasedThisFrame;
 
         static float Axis(string neg, string pos, string neg2, string pos2) =>
             Mathf.Clamp(Key(pos).Get(false).x + Key(pos2).Get(false).x - Key(neg).Get(false).x - Key(neg2).Get(false).x, -1, 1);

@@ -10,7 +10,7 @@ namespace UnityEngine
         public static int height => 1080;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -36,7 +36,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public float intensity = 1;
-        public Color color = Color.white;
     }
 
     public class Shader : Object
@@ -49,7 +48,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         readonly HashSet<string> keywords = new HashSet<string>();
         public Shader shader;
         public Vector2 mainTextureOffset;
@@ -65,18 +63,15 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) => colors[nameID] = value;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => colors.TryGetValue(nameID, out Color c) ? c : Color.white;
-        public void SetFloat(string name, float value) => floats[Shader.PropertyToID(name)] = value;
-        public float GetFloat(string name) => floats.TryGetValue(Shader.PropertyToID(name), out float f) ? f : 0;
+        public void SetFloat(string name, float value)
+        {
+        }
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public class Texture2D : Object
-    {
-    }
-
-    public class Sprite : Object
     {
     }
 
@@ -95,11 +90,6 @@ namespace UnityEngine
         public bool enabled = true;
         public Material[] materials = new Material[1];
         public Material material { get => materials[0]; set => materials = new[] { value }; }
-        public Material sharedMaterial { get => material; set => material = value; }
-    }
-
-    public class MeshRenderer : Renderer
-    {
     }
 
     public class LineRenderer : Renderer
@@ -109,7 +99,6 @@ namespace UnityEngine
         public Color startColor = Color.white, endColor = Color.white;
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public class ParticleSystem : Component
@@ -122,16 +111,9 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
-        public float speed = 1;
         float Get(string name) => values.TryGetValue(name, out float v) ? v : 0;
         public void SetTrigger(string name) => values[name] = 1;
-        public void ResetTrigger(string name) => values[name] = 0;
-        public void SetBool(string name, bool value) => values[name] = value ? 1 : 0;
         public bool GetBool(string name) => Get(name) != 0;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public float GetFloat(string name) => Get(name);
-        public void SetInteger(string name, int value) => values[name] = value;
-        public int GetInteger(string name) => (int)Get(name);
     }
 
     public class AudioClip : Object
@@ -154,22 +136,20 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1;
-        public bool loop;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1)
+        public void PlayOneShot(AudioClip clip)
         {
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1)
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
         {
             var go = new GameObject("One shot audio");
             go.transform.position = position;
             AudioSource s = go.AddComponent<AudioSource>();
             s.clip = clip;
-            s.volume = volume;
             s.Play();
             Destroy(go, clip ? clip.length : 0);
         }

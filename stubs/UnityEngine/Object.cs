@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -17,7 +17,6 @@ namespace UnityEngine
         internal bool dead;
 
         public virtual string name { get => objName; set => objName = value; }
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object o) => o is Object x ? this == x : o == null && dead;
         public override int GetHashCode() => id;
@@ -39,34 +38,14 @@ namespace UnityEngine
             return o;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, default, default);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, default, default);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object => (T)Clone(original, parent, true, position, rotation);
-
-        // Clones the whole GameObject tree; fields of the clones that point into the original tree are pointed at the copies.
-        static Object Clone(Object original, Transform parent, bool place, Vector3 position, Quaternion rotation)
+        // Clones a GameObject's whole tree under parent; fields of the clones that point into the original tree are pointed at the copies.
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject src = original is Component oc ? oc.gameObject : original as GameObject;
-            if (src == null)
-            {
-                Object o = original.Copy();
-                o.name += "(Clone)";
-                return o;
-            }
+            var src = original as GameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var comps = new List<Component>();
             GameObject g = CloneTree(src, parent, map, comps);
             g.name = src.name + "(Clone)";
-            if (place)
-            {
-                g.transform.position = position;
-                g.transform.rotation = rotation;
-            }
-            else if (parent == null)
-            {
-                g.transform.localPosition = src.transform.position;
-                g.transform.localRotation = src.transform.rotation;
-            }
             foreach (Component k in comps)
             {
                 for (Type t = k.GetType(); t != typeof(Object); t = t.BaseType)
@@ -81,7 +60,7 @@ namespace UnityEngine
             {
                 g.SetLive(true);
             }
-            return (Object)map[original];
+            return (T)map[original];
         }
 
         static object Remap(object v, Dictionary<object, object> map)
@@ -170,8 +149,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DontDestroyOnLoad(Object target) => ((target as Component)?.gameObject ?? (GameObject)target).transform.root.gameObject.keep = true;
-
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 
@@ -183,13 +160,9 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> scene = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        internal bool inScene, keep;
+        internal bool inScene;
         public string tag = "Untagged";
         public int layer;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name, params Type[] components) : this(name, true)
         {
@@ -212,7 +185,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf { get; internal set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool live => inScene && !dead && activeInHierarchy;
@@ -292,13 +264,12 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
+        public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var l = new List<T>();
             Collect(l, includeInactive);
@@ -317,7 +288,7 @@ namespace UnityEngine
             }
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        public T[] GetComponentsInParent<T>(bool includeInactive)
         {
             var l = new List<T>();
             for (Transform t = transform; t != null; t = t.parent)
@@ -331,7 +302,7 @@ namespace UnityEngine
         }
 
         // Calls the method by name (any visibility) on every MonoBehaviour of this object, enabled or not.
-        public void SendMessage(string methodName, object value = null)
+        public void SendMessage(string methodName, object value)
         {
             foreach (MonoBehaviour m in components.OfType<MonoBehaviour>().ToArray())
             {
@@ -355,13 +326,12 @@ namespace UnityEngine
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string tag) => gameObject.tag == tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
+        public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>(false);
         public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
 
         internal virtual void Kill()
@@ -389,8 +359,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => en && gameObject.activeInHierarchy;
 
         internal void Wake()
         {
@@ -450,17 +418,14 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine) => HostLoop.coroutines.ForEach(c => c.done |= ReferenceEquals(c.owner, this) && c.root == routine);
         public void StopAllCoroutines() => HostLoop.coroutines.ForEach(c => c.done |= ReferenceEquals(c.owner, this));
         public void Invoke(string methodName, float time) => HostLoop.invokes.Add((this, methodName, Time.time + time));
         public void CancelInvoke() => HostLoop.invokes.RemoveAll(i => ReferenceEquals(i.owner, this));
         public void CancelInvoke(string methodName) => HostLoop.invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.name == methodName);
-        public bool IsInvoking(string methodName) => HostLoop.invokes.Exists(i => ReferenceEquals(i.owner, this) && i.name == methodName);
         public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 }

@@ -27,12 +27,6 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public bool Warp(Vector3 position)
-        {
-            pos = transform.position = position;
-            return true;
-        }
-
         private void Awake()
         {
             pos = transform.position;
@@ -63,9 +57,7 @@ namespace UnityEngine.Playables
     public class PlayableDirector : Behaviour
     {
         public PlayState state { get; private set; }
-        public double time { get; set; }
         public void Play() => state = PlayState.Playing;
-        public void Stop() => (state, time) = (PlayState.Paused, 0);
     }
 }
 
@@ -73,12 +65,11 @@ namespace UnityEngine.Animations.Rigging
 {
     public struct TwoBoneIKConstraintData
     {
-        public Transform root, mid, tip, target, hint;
+        public Transform tip;
     }
 
     public class TwoBoneIKConstraint : MonoBehaviour
     {
-        public float weight = 1;
         public TwoBoneIKConstraintData data;
     }
 }

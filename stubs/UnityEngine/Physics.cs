@@ -6,9 +6,9 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-    public enum ConfigurableJointMotion { Locked, Limited, Free }
+    public enum CollisionDetectionMode { ContinuousDynamic }
+    public enum RigidbodyConstraints { FreezeRotationX = 16, FreezeRotationZ = 64 }
+    public enum ConfigurableJointMotion { Locked }
 
     public struct LayerMask
     {
@@ -17,7 +17,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
     }
 
@@ -27,7 +26,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider;
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     // Shapes are tested in their transform's space: boxes as oriented boxes, spheres as spheres. No contacts are simulated.
@@ -126,7 +124,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int AllLayers = -1, DefaultRaycastLayers = -5;
+        public const int DefaultRaycastLayers = -5;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
         // Hits of a ray (r = 0) or a swept sphere; a ray starting inside a collider misses it, a sphere overlapping at the start hits at distance 0.
@@ -150,18 +148,18 @@ namespace UnityEngine
             return hitInfo.collider != null;
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) =>
+            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance);
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) =>
             Cast(origin, direction, 0, maxDistance, layerMask).ToArray();
 
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Cast(origin, direction, radius, maxDistance, layerMask).ToArray();
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance) =>
+            Cast(origin, direction, radius, maxDistance, DefaultRaycastLayers).ToArray();
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
+        public static Collider[] OverlapSphere(Vector3 position, float radius) =>
             Object.FindObjectsByType<Collider>(FindObjectsSortMode.None)
-                .Where(c => c.enabled && (layerMask >> c.gameObject.layer & 1) != 0 && (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+                .Where(c => c.enabled && (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
 
         internal static void Step(float dt)
         {
@@ -184,8 +182,6 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public Vector3 worldCenterOfMass => position + rotation * centerOfMass;
-        public void MovePosition(Vector3 p) => position = p;
-        public void MoveRotation(Quaternion r) => rotation = r;
         public Vector3 GetPointVelocity(Vector3 worldPoint) => linearVelocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
         Vector3 Change(Vector3 f, ForceMode mode) =>
@@ -208,7 +204,6 @@ namespace UnityEngine
         }
 
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(rotation * force, mode);
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(rotation * torque, mode);
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
         {
@@ -216,7 +211,7 @@ namespace UnityEngine
             AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
         }
 
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0, ForceMode mode = ForceMode.Force)
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
         {
             Vector3 d = worldCenterOfMass - (explosionPosition - Vector3.up * upwardsModifier);
             if (explosionRadius <= 0 || d.magnitude <= explosionRadius)
@@ -262,7 +257,6 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; }
         public Vector3 impulse { get; }
         public ContactPoint[] contacts { get; }
-        public ContactPoint GetContact(int index) => contacts[index];
         public Rigidbody rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => rigidbody ? rigidbody.gameObject : collider.gameObject;
         public Transform transform => gameObject.transform;
@@ -286,13 +280,5 @@ namespace UnityEngine
         public JointDrive xDrive, yDrive, zDrive, slerpDrive;
         public Quaternion targetRotation = Quaternion.identity;
         public Vector3 targetPosition;
-    }
-
-    public class FixedJoint : Joint
-    {
-    }
-
-    public class CharacterJoint : Joint
-    {
     }
 }

@@ -5,8 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parentField;
@@ -33,18 +31,6 @@ namespace UnityEngine
                 }
             }
             return t;
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentField)
-            {
-                if (t == p)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         public void SetParent(Transform p, bool worldPositionStays = true)
@@ -79,8 +65,6 @@ namespace UnityEngine
             set => localRotation = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentField == null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
@@ -116,20 +100,5 @@ namespace UnityEngine
                 rotation = Quaternion.LookRotation(d, Vector3.up);
             }
         }
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation *= q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
     }
 }

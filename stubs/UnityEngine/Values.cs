@@ -1,5 +1,4 @@
 // Stand-in for Unity (Color, ColorUtility, Random, Ray, Bounds): a plain replacement so the game's scripts build and run outside the engine.
-using System;
 using System.Globalization;
 
 namespace UnityEngine
@@ -69,8 +68,6 @@ namespace UnityEngine
     {
         public Vector3 center, extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size => extents * 2;
-        public Vector3 min => center - extents;
         public Vector3 max => center + extents;
     }
 }
