@@ -22,7 +22,7 @@ namespace UnityEngine
     }
 
     // Reads what the game ships under Resources/: "x.prefab" (the stand-in's text format: one GameObject a line, two spaces of indent
-    // a child level, "Name: Component, Component") gives a GameObject asset; "x.txt" or "x.json" gives a TextAsset; anything else null.
+    // a child level, "Name: Component, Component") gives a GameObject asset; "x.txt" gives a TextAsset; anything else null.
     public static class Resources
     {
         internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
@@ -54,9 +54,9 @@ namespace UnityEngine
                 }
                 o = stack[0];
             }
-            else if (File.Exists(file + ".txt") || File.Exists(file + ".json"))
+            else if (File.Exists(file + ".txt"))
             {
-                o = new TextAsset(File.ReadAllText(File.Exists(file + ".txt") ? file + ".txt" : file + ".json")) { name = Path.GetFileName(path) };
+                o = new TextAsset(File.ReadAllText(file + ".txt")) { name = Path.GetFileName(path) };
             }
             return cache[path] = o;
         }
