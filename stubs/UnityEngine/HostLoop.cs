@@ -23,8 +23,6 @@ namespace UnityEngine
         public static void Frame(float dt = 1f / 60f)
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = dt;
-            Time.unscaledTime += dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
             InputSystem.InputSystem.Update();
@@ -88,16 +86,14 @@ namespace UnityEngine
             destroys.Clear();
             fixedTime = 0;
             Time.frameCount = 0;
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0;
+            Time.time = Time.deltaTime = 0;
             Time.timeScale = 1;
             Time.fixedDeltaTime = 0.02f;
             PlayerPrefs.DeleteAll();
             InputSystem.InputSystem.Reset();
             Cursor.lockState = CursorLockMode.None;
-            Cursor.visible = true;
             AudioListener.pause = false;
             SceneManager.Reset();
-            Physics.gravity = new Vector3(0, -9.81f, 0);
             Resources.cache.Clear();
             Random.InitState(0);
         }
@@ -221,8 +217,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static float fixedDeltaTime { get; set; } = 0.02f;

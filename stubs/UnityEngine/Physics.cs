@@ -125,7 +125,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
         // Hits of a ray (r = 0) or a swept sphere; a ray starting inside a collider misses it, a sphere overlapping at the start hits at distance 0.
         static IEnumerable<RaycastHit> Cast(Vector3 o, Vector3 d, float r, float max, int mask)
