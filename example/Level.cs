@@ -131,8 +131,8 @@ public class Level
         return Add<HoofControl>(g, "mask", GroundMask, "TwoBoneIK", ik);
     }
 
-    // A new GameObject under parent at a local position; a root is made inactive until the level is built.
-    static GameObject Make(string name, Transform parent, Vector3 at)
+    // A new GameObject under parent at a local position, with components of the given types; a root is made inactive until the level is built.
+    public static GameObject Make(string name, Transform parent, Vector3 at, params System.Type[] components)
     {
         var g = new GameObject(name);
         if (parent == null)
@@ -141,6 +141,10 @@ public class Level
         }
         g.transform.SetParent(parent, false);
         g.transform.localPosition = at;
+        foreach (System.Type t in components)
+        {
+            g.AddComponent(t);
+        }
         return g;
     }
 

@@ -36,7 +36,7 @@ internal class Mansion
         Level.AddActor<MansonFirstSweetieActor>(Pal.transform);
 
         // The golem faces the player 4.5 m ahead, its core before its body, its hands on jointed arms following the rig's targets.
-        Golem = Make("Ponamaton", null, new Vector3(0, 1, 4.5f), typeof(Rigidbody), typeof(BoxCollider), typeof(Animator), typeof(NavMeshAgent),
+        Golem = Level.Make("Ponamaton", null, new Vector3(0, 1, 4.5f), typeof(Rigidbody), typeof(BoxCollider), typeof(Animator), typeof(NavMeshAgent),
             typeof(ParticleSystem), typeof(EnemyMove), typeof(EnemyAttack), typeof(EnemyWandering));
         Transform t = Golem.transform;
         t.rotation = Quaternion.Euler(0, 180, 0);
@@ -45,10 +45,10 @@ internal class Mansion
         AudioSource[] s = Enumerable.Range(0, 4).Select(_ => Golem.AddComponent<AudioSource>()).ToArray();
         (Working, Music) = (s[1], s[3]);
         Set(Golem.AddComponent<EnemySounds>(), "voice", s[0], "working", s[1], "core", s[2], "music", s[3], "noises", new AudioClip[1]);
-        Transform[] rig = { Make("LeftTarget", t, new Vector3(-1.5f, 1.5f, 0.5f)).transform, Make("RightTarget", t, new Vector3(1.5f, 1.5f, 0.5f)).transform };
+        Transform[] rig = { Level.Make("LeftTarget", t, new Vector3(-1.5f, 1.5f, 0.5f)).transform, Level.Make("RightTarget", t, new Vector3(1.5f, 1.5f, 0.5f)).transform };
         Set(Golem.AddComponent<EnemyGrabing>(), "LeftRigTarget", rig[0], "RightRigTarget", rig[1]);
         var mat = new Material(Shader.Find("Lit"));
-        Deploy = Make("DeployPoint", null, new Vector3(30, 1, 4.5f)).transform;
+        Deploy = Level.Make("DeployPoint", null, new Vector3(30, 1, 4.5f)).transform;
         Set(Golem.AddComponent<EnemyManager>(), "GOtoDisable", new GameObject[0], "EyesMat", mat, "EmitPartMat", mat, "DecalMat", mat, "DeployPoint", Deploy);
         for (int i = 0; i < 2; i++)
         {
@@ -56,21 +56,21 @@ internal class Mansion
             Transform hand = Joint(rig[i].name[0] + "Hand", shoulder, new Vector3(0, -1, 0.5f), typeof(SphereCollider), typeof(MeshFilter), typeof(PickableObject));
             Hands[i] = Set(hand.gameObject.AddComponent<EnemyHand>(), "TargetPoint", rig[i]);
         }
-        Transform face = Make("Face", Joint("Head", t, new Vector3(0, 2, 0)), Vector3.forward * 0.5f).transform;
-        Make("EyesTarget", face, Vector3.forward);
-        Set(face.gameObject.AddComponent<EnemyFace>(), "Eyes", mat, "HeadTarget", Make("HeadTarget", t, Vector3.forward * 3).transform);
+        Transform face = Level.Make("Face", Joint("Head", t, new Vector3(0, 2, 0)), Vector3.forward * 0.5f).transform;
+        Level.Make("EyesTarget", face, Vector3.forward);
+        Set(face.gameObject.AddComponent<EnemyFace>(), "Eyes", mat, "HeadTarget", Level.Make("HeadTarget", t, Vector3.forward * 3).transform);
         var at = new Vector3(0, 0, 1.3f);
-        Core = Make("Core", t, at, typeof(Rigidbody), typeof(SphereCollider), typeof(MeshFilter), typeof(PickableObject)).GetComponent<PickableObject>();
-        Set(Core.gameObject.AddComponent<EnemyCore>(), "anchorPoint", Make("CoreAnchor", t, at).transform);
+        Core = Level.Make("Core", t, at, typeof(Rigidbody), typeof(SphereCollider), typeof(MeshFilter), typeof(PickableObject)).GetComponent<PickableObject>();
+        Set(Core.gameObject.AddComponent<EnemyCore>(), "anchorPoint", Level.Make("CoreAnchor", t, at).transform);
 
         Faces = new[] { Face(mat), Face(mat) };
-        GameObject chimney = Make("Chimney", null, new Vector3(0, 10, 30), typeof(Chimney));
-        Smoke = Make("Smoke", chimney.transform, Vector3.zero, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-        Stool = Make("Stool", null, new Vector3(-5, 0.3f, 0), typeof(Rigidbody), typeof(BoxCollider), typeof(MeshFilter)).GetComponent<Collider>();
+        GameObject chimney = Level.Make("Chimney", null, new Vector3(0, 10, 30), typeof(Chimney));
+        Smoke = Level.Make("Smoke", chimney.transform, Vector3.zero, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+        Stool = Level.Make("Stool", null, new Vector3(-5, 0.3f, 0), typeof(Rigidbody), typeof(BoxCollider), typeof(MeshFilter)).GetComponent<Collider>();
         Stool.attachedRigidbody.isKinematic = true;
-        GameObject cut = Make("CutScene", null, Vector3.zero, typeof(PlayableDirector), typeof(Light), typeof(AudioSource)), examinables = Make("Examinables", null, Vector3.zero);
-        Cut = Set(cut.AddComponent<CutSceneTrigger>(), "ExaminableActors", examinables, "SoftWallObject", Make("SoftWall", null, Vector3.zero),
-            "DoorKnob", Make("DoorKnob", null, Vector3.zero), "HornLight", cut.GetComponent<Light>(), "MainLight", cut.GetComponent<Light>(), "Ponamaton", Golem,
+        GameObject cut = Level.Make("CutScene", null, Vector3.zero, typeof(PlayableDirector), typeof(Light), typeof(AudioSource)), examinables = Level.Make("Examinables", null, Vector3.zero);
+        Cut = Set(cut.AddComponent<CutSceneTrigger>(), "ExaminableActors", examinables, "SoftWallObject", Level.Make("SoftWall", null, Vector3.zero),
+            "DoorKnob", Level.Make("DoorKnob", null, Vector3.zero), "HornLight", cut.GetComponent<Light>(), "MainLight", cut.GetComponent<Light>(), "Ponamaton", Golem,
             "RarityFace", Faces[0], "SweetieFace", Faces[1], "music", cut.GetComponent<AudioSource>(), "stool", Stool.attachedRigidbody, "whiteScreen", level.WhiteScreen);
         foreach (GameObject g in new[] { Faces[0].gameObject, Faces[1].gameObject, chimney, Stool.gameObject, examinables, cut })
         {
@@ -81,15 +81,15 @@ internal class Mansion
     // A body under parent at a local position, joined to the parent's body.
     static Transform Joint(string name, Transform parent, Vector3 at, params Type[] types)
     {
-        GameObject g = Make(name, parent, at, [typeof(Rigidbody), typeof(ConfigurableJoint), .. types]);
+        GameObject g = Level.Make(name, parent, at, [typeof(Rigidbody), typeof(ConfigurableJoint), .. types]);
         g.GetComponent<ConfigurableJoint>().connectedBody = parent.GetComponent<Rigidbody>();
         return g.transform;
     }
 
     static FaceControl Face(Material mat)
     {
-        GameObject g = Make("Face", null, Vector3.zero);
-        Make("EyeTarget", g.transform, Vector3.forward);
+        GameObject g = Level.Make("Face", null, Vector3.zero);
+        Level.Make("EyeTarget", g.transform, Vector3.forward);
         return Set(g.AddComponent<FaceControl>(), "LeftEye", mat, "RightEye", mat, "EyeLid", mat);
     }
 

@@ -13,20 +13,20 @@ public class PalTests : SceneTest
     // The pal (Sweetie, tagged "Pal") at pos: agent, AgentMove, hooves on the ground, head, kinematic bone; wandering, not in danger.
     internal static PalManager Pal(Vector3 pos)
     {
-        GameObject g = Make("Sweetie", null, pos, typeof(BoxCollider), typeof(NavMeshAgent), typeof(HoovesManager), typeof(AgentMove),
+        GameObject g = Level.Make("Sweetie", null, pos, typeof(BoxCollider), typeof(NavMeshAgent), typeof(HoovesManager), typeof(AgentMove),
             typeof(PalManager), typeof(PalWandering), typeof(PalInDanger));
         g.tag = "Pal";
         g.layer = 2;
         g.GetComponent<NavMeshAgent>().stoppingDistance = 2;
         g.GetComponent<PalInDanger>().enabled = false;
-        Make("Armature", g.transform, Vector3.zero);
-        g.GetComponent<HoovesManager>().Hooves = "FL FR BL BR".Split().Select(n => Set(Make(n, g.transform,
+        Level.Make("Armature", g.transform, Vector3.zero);
+        g.GetComponent<HoovesManager>().Hooves = "FL FR BL BR".Split().Select(n => Set(Level.Make(n, g.transform,
             new Vector3(n[1] == 'L' ? -0.3f : 0.3f, -0.5f, n[0] == 'F' ? 0.5f : -0.5f), typeof(HoofControl)).GetComponent<HoofControl>(),
             "mask", LayerMask.GetMask("Default"))).ToArray();
         PalManager pal = g.GetComponent<PalManager>();
         pal.Bone = g.AddComponent<Rigidbody>();
         pal.Bone.isKinematic = true;
-        pal.Head = Make("Head", g.transform, new Vector3(0, 0.8f, 0.6f)).transform;
+        pal.Head = Level.Make("Head", g.transform, new Vector3(0, 0.8f, 0.6f)).transform;
         g.SetActive(true);
         return pal;
     }
@@ -62,11 +62,11 @@ public class PalTests : SceneTest
     // A match lying ahead: black head (child 0), fire with its sound (child 1), smoke.
     static Match Match()
     {
-        GameObject g = Make("Match", null, new Vector3(0, 0.1f, 3), typeof(Rigidbody), typeof(BoxCollider), typeof(MeshFilter), typeof(AudioSource),
+        GameObject g = Level.Make("Match", null, new Vector3(0, 0.1f, 3), typeof(Rigidbody), typeof(BoxCollider), typeof(MeshFilter), typeof(AudioSource),
             typeof(PickableObject));
-        Make("BlackHead", g.transform, Vector3.up);
-        Make("Fire", g.transform, Vector3.up, typeof(ParticleSystem), typeof(AudioSource));
-        Make("Smoke", g.transform, Vector3.up, typeof(ParticleSystem));
+        Level.Make("BlackHead", g.transform, Vector3.up);
+        Level.Make("Fire", g.transform, Vector3.up, typeof(ParticleSystem), typeof(AudioSource));
+        Level.Make("Smoke", g.transform, Vector3.up, typeof(ParticleSystem));
         Match m = Set(g.AddComponent<Match>(), "ThresholdForceToFire", 100f, "HeadDistance", 0.3f);
         g.SetActive(true);
         return m;
@@ -119,7 +119,7 @@ public class PalTests : SceneTest
     // A 4 x 2 x 4 water trigger around the second crate, with a splash sound.
     static WaterVolume Water()
     {
-        GameObject g = Make("Water", null, new Vector3(1.5f, 0, 5), typeof(BoxCollider));
+        GameObject g = Level.Make("Water", null, new Vector3(1.5f, 0, 5), typeof(BoxCollider));
         g.GetComponent<BoxCollider>().isTrigger = true;
         g.GetComponent<BoxCollider>().size = new Vector3(4, 2, 4);
         WaterVolume w = Set(g.AddComponent<WaterVolume>(), "splashSounds", new[] { AudioClip.Create("Splash", 4410, 1, 44100, false) });

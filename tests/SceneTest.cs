@@ -15,20 +15,6 @@ public abstract class SceneTest
         HostLoop.Reset();
     }
 
-    // A GameObject under parent at a local position (a root is built inactive), with components of the given types.
-    internal static GameObject Make(string name, Transform parent, Vector3 at, params Type[] types)
-    {
-        var g = new GameObject(name);
-        g.SetActive(parent != null);
-        g.transform.SetParent(parent, false);
-        g.transform.localPosition = at;
-        foreach (Type t in types)
-        {
-            g.AddComponent(t);
-        }
-        return g;
-    }
-
     // The scene's serialization: name/value pairs set on c's fields.
     internal static T Set<T>(T c, params object[] fields)
     {
@@ -42,7 +28,7 @@ public abstract class SceneTest
     // A T on a new root at pos, activated once built: the Types in fields are added first, then the name/value pairs are set.
     internal static T Add<T>(Vector3 pos, params object[] fields) where T : Component
     {
-        GameObject g = Make(typeof(T).Name, null, pos, fields.OfType<Type>().ToArray());
+        GameObject g = Level.Make(typeof(T).Name, null, pos, fields.OfType<Type>().ToArray());
         T c = Set(g.AddComponent<T>(), fields.Where(f => !(f is Type)).ToArray());
         g.SetActive(true);
         return c;
