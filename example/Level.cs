@@ -149,9 +149,11 @@ public class Level
     }
 
     // The scene's serialization: adds a component and sets its fields (name, value pairs).
-    static T Add<T>(GameObject g, params object[] fields) where T : Component
+    static T Add<T>(GameObject g, params object[] fields) where T : Component => Set(g.AddComponent<T>(), fields);
+
+    // Sets c's fields from name, value pairs.
+    public static T Set<T>(T c, params object[] fields)
     {
-        T c = g.AddComponent<T>();
         for (int i = 0; i < fields.Length; i += 2)
         {
             HostLoop.Set(c, (string)fields[i], fields[i + 1]);

@@ -44,24 +44,24 @@ internal class Mansion
         (rb.mass, rb.linearDamping, rb.angularDamping) = (150, 2, 8);
         AudioSource[] s = Enumerable.Range(0, 4).Select(_ => Golem.AddComponent<AudioSource>()).ToArray();
         (Working, Music) = (s[1], s[3]);
-        Set(Golem.AddComponent<EnemySounds>(), "voice", s[0], "working", s[1], "core", s[2], "music", s[3], "noises", new AudioClip[1]);
+        Level.Set(Golem.AddComponent<EnemySounds>(), "voice", s[0], "working", s[1], "core", s[2], "music", s[3], "noises", new AudioClip[1]);
         Transform[] rig = { Level.Make("LeftTarget", t, new Vector3(-1.5f, 1.5f, 0.5f)).transform, Level.Make("RightTarget", t, new Vector3(1.5f, 1.5f, 0.5f)).transform };
-        Set(Golem.AddComponent<EnemyGrabing>(), "LeftRigTarget", rig[0], "RightRigTarget", rig[1]);
+        Level.Set(Golem.AddComponent<EnemyGrabing>(), "LeftRigTarget", rig[0], "RightRigTarget", rig[1]);
         var mat = new Material(Shader.Find("Lit"));
         Deploy = Level.Make("DeployPoint", null, new Vector3(30, 1, 4.5f)).transform;
-        Set(Golem.AddComponent<EnemyManager>(), "GOtoDisable", new GameObject[0], "EyesMat", mat, "EmitPartMat", mat, "DecalMat", mat, "DeployPoint", Deploy);
+        Level.Set(Golem.AddComponent<EnemyManager>(), "GOtoDisable", new GameObject[0], "EyesMat", mat, "EmitPartMat", mat, "DecalMat", mat, "DeployPoint", Deploy);
         for (int i = 0; i < 2; i++)
         {
             Transform shoulder = Joint("Shoulder", t, rig[i].localPosition + new Vector3(0, 1, -0.5f));
             Transform hand = Joint(rig[i].name[0] + "Hand", shoulder, new Vector3(0, -1, 0.5f), typeof(SphereCollider), typeof(MeshFilter), typeof(PickableObject));
-            Hands[i] = Set(hand.gameObject.AddComponent<EnemyHand>(), "TargetPoint", rig[i]);
+            Hands[i] = Level.Set(hand.gameObject.AddComponent<EnemyHand>(), "TargetPoint", rig[i]);
         }
         Transform face = Level.Make("Face", Joint("Head", t, new Vector3(0, 2, 0)), Vector3.forward * 0.5f).transform;
         Level.Make("EyesTarget", face, Vector3.forward);
-        Set(face.gameObject.AddComponent<EnemyFace>(), "Eyes", mat, "HeadTarget", Level.Make("HeadTarget", t, Vector3.forward * 3).transform);
+        Level.Set(face.gameObject.AddComponent<EnemyFace>(), "Eyes", mat, "HeadTarget", Level.Make("HeadTarget", t, Vector3.forward * 3).transform);
         var at = new Vector3(0, 0, 1.3f);
         Core = Level.Make("Core", t, at, typeof(Rigidbody), typeof(SphereCollider), typeof(MeshFilter), typeof(PickableObject)).GetComponent<PickableObject>();
-        Set(Core.gameObject.AddComponent<EnemyCore>(), "anchorPoint", Level.Make("CoreAnchor", t, at).transform);
+        Level.Set(Core.gameObject.AddComponent<EnemyCore>(), "anchorPoint", Level.Make("CoreAnchor", t, at).transform);
 
         Faces = new[] { Face(mat), Face(mat) };
         GameObject chimney = Level.Make("Chimney", null, new Vector3(0, 10, 30), typeof(Chimney));
@@ -69,7 +69,7 @@ internal class Mansion
         Stool = Level.Make("Stool", null, new Vector3(-5, 0.3f, 0), typeof(Rigidbody), typeof(BoxCollider), typeof(MeshFilter)).GetComponent<Collider>();
         Stool.attachedRigidbody.isKinematic = true;
         GameObject cut = Level.Make("CutScene", null, Vector3.zero, typeof(PlayableDirector), typeof(Light), typeof(AudioSource)), examinables = Level.Make("Examinables", null, Vector3.zero);
-        Cut = Set(cut.AddComponent<CutSceneTrigger>(), "ExaminableActors", examinables, "SoftWallObject", Level.Make("SoftWall", null, Vector3.zero),
+        Cut = Level.Set(cut.AddComponent<CutSceneTrigger>(), "ExaminableActors", examinables, "SoftWallObject", Level.Make("SoftWall", null, Vector3.zero),
             "DoorKnob", Level.Make("DoorKnob", null, Vector3.zero), "HornLight", cut.GetComponent<Light>(), "MainLight", cut.GetComponent<Light>(), "Ponamaton", Golem,
             "RarityFace", Faces[0], "SweetieFace", Faces[1], "music", cut.GetComponent<AudioSource>(), "stool", Stool.attachedRigidbody, "whiteScreen", level.WhiteScreen);
         foreach (GameObject g in new[] { Faces[0].gameObject, Faces[1].gameObject, chimney, Stool.gameObject, examinables, cut })
@@ -90,7 +90,7 @@ internal class Mansion
     {
         GameObject g = Level.Make("Face", null, Vector3.zero);
         Level.Make("EyeTarget", g.transform, Vector3.forward);
-        return Set(g.AddComponent<FaceControl>(), "LeftEye", mat, "RightEye", mat, "EyeLid", mat);
+        return Level.Set(g.AddComponent<FaceControl>(), "LeftEye", mat, "RightEye", mat, "EyeLid", mat);
     }
 
     // The grab animation's event opens the grab, then the first hand meets the pal.

@@ -20,7 +20,7 @@ public class PalTests : SceneTest
         g.GetComponent<NavMeshAgent>().stoppingDistance = 2;
         g.GetComponent<PalInDanger>().enabled = false;
         Level.Make("Armature", g.transform, Vector3.zero);
-        g.GetComponent<HoovesManager>().Hooves = "FL FR BL BR".Split().Select(n => Set(Level.Make(n, g.transform,
+        g.GetComponent<HoovesManager>().Hooves = "FL FR BL BR".Split().Select(n => Level.Set(Level.Make(n, g.transform,
             new Vector3(n[1] == 'L' ? -0.3f : 0.3f, -0.5f, n[0] == 'F' ? 0.5f : -0.5f), typeof(HoofControl)).GetComponent<HoofControl>(),
             "mask", LayerMask.GetMask("Default"))).ToArray();
         PalManager pal = g.GetComponent<PalManager>();
@@ -67,7 +67,7 @@ public class PalTests : SceneTest
         Level.Make("BlackHead", g.transform, Vector3.up);
         Level.Make("Fire", g.transform, Vector3.up, typeof(ParticleSystem), typeof(AudioSource));
         Level.Make("Smoke", g.transform, Vector3.up, typeof(ParticleSystem));
-        Match m = Set(g.AddComponent<Match>(), "ThresholdForceToFire", 100f, "HeadDistance", 0.3f);
+        Match m = Level.Set(g.AddComponent<Match>(), "ThresholdForceToFire", 100f, "HeadDistance", 0.3f);
         g.SetActive(true);
         return m;
     }
@@ -122,7 +122,7 @@ public class PalTests : SceneTest
         GameObject g = Level.Make("Water", null, new Vector3(1.5f, 0, 5), typeof(BoxCollider));
         g.GetComponent<BoxCollider>().isTrigger = true;
         g.GetComponent<BoxCollider>().size = new Vector3(4, 2, 4);
-        WaterVolume w = Set(g.AddComponent<WaterVolume>(), "splashSounds", new[] { AudioClip.Create("Splash", 4410, 1, 44100, false) });
+        WaterVolume w = Level.Set(g.AddComponent<WaterVolume>(), "splashSounds", new[] { AudioClip.Create("Splash", 4410, 1, 44100, false) });
         g.SetActive(true);
         return w;
     }

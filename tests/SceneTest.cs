@@ -15,21 +15,11 @@ public abstract class SceneTest
         HostLoop.Reset();
     }
 
-    // The scene's serialization: name/value pairs set on c's fields.
-    internal static T Set<T>(T c, params object[] fields)
-    {
-        for (int i = 0; i < fields.Length; i += 2)
-        {
-            HostLoop.Set(c, (string)fields[i], fields[i + 1]);
-        }
-        return c;
-    }
-
     // A T on a new root at pos, activated once built: the Types in fields are added first, then the name/value pairs are set.
     internal static T Add<T>(Vector3 pos, params object[] fields) where T : Component
     {
         GameObject g = Level.Make(typeof(T).Name, null, pos, fields.OfType<Type>().ToArray());
-        T c = Set(g.AddComponent<T>(), fields.Where(f => !(f is Type)).ToArray());
+        T c = Level.Set(g.AddComponent<T>(), fields.Where(f => !(f is Type)).ToArray());
         g.SetActive(true);
         return c;
     }
