@@ -164,12 +164,8 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject(string name, params Type[] components) : this(name, true)
+        public GameObject(string name) : this(name, true)
         {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
         }
 
         internal GameObject(string name, bool inScene)
@@ -314,8 +310,7 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => scene.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        public static GameObject FindWithTag(string tag) => scene.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag) => scene.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
     }
 
     public class Component : Object
