@@ -28,12 +28,12 @@ public class EnemyTests : SceneTest
         return part.GetComponent<Rigidbody>();
     }
 
-    // An enemy of mass 100 at (0, 1, 8) with its core (as a child) at corePos and a goal ahead.
+    // An enemy of mass 100 (a 1 m box) at (0, 1, 8) with its core (as a child) at corePos and a goal ahead.
     Rigidbody Enemy<T>(Vector3 corePos, params object[] fields) where T : Component
     {
         var at = new Vector3(0, 1, 8);
         core = Part(null, corePos);
-        var enemy = Add<T>(at, [typeof(Rigidbody), "Eyes", eyes, "Core", core, "goals", new[] { Child(null, at + Vector3.forward * 30) }, .. fields]).GetComponent<Rigidbody>();
+        var enemy = Add<T>(at, [typeof(Rigidbody), typeof(BoxCollider), "Eyes", eyes, "Core", core, "goals", new[] { Child(null, at + Vector3.forward * 30) }, .. fields]).GetComponent<Rigidbody>();
         enemy.mass = 100;
         core.transform.SetParent(enemy.transform);
         return enemy;
@@ -88,33 +88,37 @@ public class EnemyTests : SceneTest
         Assert.Equal(Color.black, eyes.color);
     }
 
+    // Its lift (UpForce at its start height) is set for its mass of 100.
     [Fact]
-    public void HoverEnemyRestsAtGoalThenPatrols()
+    public void HoverEnemyHoversAtStartHeightRestsAtGoalThenPatrols()
     {
-        Rigidbody enemy = Enemy<EnemyPhysics>(Aside, "goals", new[] { Child(null, new Vector3(0, 1, 8)), Child(null, new Vector3(0, 1, 40)) });
+        Rigidbody enemy = Enemy<EnemyPhysics>(Aside, "UpForce", 981f, "goals", new[] { Child(null, new Vector3(0, 1, 8)), Child(null, new Vector3(0, 1, 40)) });
         HostLoop.Run(4.5f);
-        Assert.True(enemy.linearVelocity.y > 0);
+        Assert.Equal(1, enemy.position.y, 1);
         Assert.Equal(0, enemy.linearVelocity.z, 5);
         HostLoop.Run(1);
         Assert.True(enemy.linearVelocity.z > 0);
+        Assert.Equal(1, enemy.position.y, 1);
     }
 
     [Fact]
     public void HoverEnemyKnockedOutTenSecondsByHeavyHitOnly()
     {
-        Rigidbody enemy = Enemy<EnemyPhysics>(Aside);
+        Rigidbody enemy = Enemy<EnemyPhysics>(Aside, "UpForce", 981f);
         var rock = Add<BoxCollider>(Vector3.zero, typeof(Rigidbody));
         HostLoop.Frame();
         enemy.SendMessage("OnCollisionEnter", new Collision(rock, Vector3.right * 20, Vector3.zero));
         Assert.NotEqual(Color.green, eyes.color);
         rock.attachedRigidbody.mass = 2;
         enemy.SendMessage("OnCollisionEnter", new Collision(rock, Vector3.right * 20, Vector3.zero));
-        Vector3 v = enemy.linearVelocity;
         HostLoop.Run(9.9f);
         Assert.Equal(Color.green, eyes.color);
-        Assert.Equal(v, enemy.linearVelocity);
+        Assert.Equal(0.5f, enemy.position.y, 1);
+        Assert.Equal(0, enemy.linearVelocity.z, 5);
         HostLoop.Run(0.2f);
         Assert.Equal(Color.black, eyes.color);
+        HostLoop.Run(0.5f);
+        Assert.True(enemy.position.y > 1);
     }
 
     [Fact]

@@ -62,7 +62,7 @@ public class PalTests : SceneTest
     // A match lying ahead: black head (child 0), fire with its sound (child 1), smoke.
     static Match Match()
     {
-        GameObject g = Level.Make("Match", null, new Vector3(0, 0.1f, 3), typeof(Rigidbody), typeof(BoxCollider), typeof(MeshFilter), typeof(AudioSource),
+        GameObject g = Level.Make("Match", null, new Vector3(0, 0.5f, 3), typeof(Rigidbody), typeof(BoxCollider), typeof(MeshFilter), typeof(AudioSource),
             typeof(PickableObject));
         Level.Make("BlackHead", g.transform, Vector3.up);
         Level.Make("Fire", g.transform, Vector3.up, typeof(ParticleSystem), typeof(AudioSource));

@@ -82,6 +82,8 @@ public class ToolTests : SceneTest
     {
         var body = Add<Rigidbody>(Vector3.zero);
         var neck = Add<ConfigurableJoint>(Vector3.up, typeof(Rigidbody), "connectedBody", body, "slerpDrive", new JointDrive { positionSpring = 100 });
+        // The stand-in's joints only keep their settings: without gravity the neck stays on the body, which has no ground here.
+        body.useGravity = neck.GetComponent<Rigidbody>().useGravity = false;
         Transform head = Child(body.transform, Vector3.forward), follow = Child(null, new Vector3(5, 1, 0));
         var face = Add<EnemyFace>(Vector3.up, "Eyes", left, "HeadTarget", head);
         face.transform.SetParent(neck.transform);
@@ -177,16 +179,19 @@ public class ToolTests : SceneTest
     }
 
     [Fact]
-    public void HoverTestAxesPushAndTurnBodyHeldUp()
+    public void HoverTestHoldsHeightAndAxesPushAndTurnBody()
     {
         Ground(0);
         Add<Camera>(new Vector3(0, 3, -10)).tag = "MainCamera";
         var body = Add<HoverTest>(Vector3.up, typeof(Rigidbody)).GetComponent<Rigidbody>();
+        HostLoop.Run(3);
+        Assert.InRange(body.position.y, 0.95f, 1.05f);
         Keyboard.current["w"].Set(1);
         Keyboard.current["d"].Set(1);
         HostLoop.Run(0.5f);
         Vector3 v = body.linearVelocity;
-        Assert.True(v.x > 0 && v.z > 0 && v.y > 0, v.ToString());
+        Assert.True(v.x > 0 && v.z > 0, v.ToString());
+        Assert.InRange(body.position.y, 0.95f, 1.05f);
         Assert.InRange(body.rotation.eulerAngles.y, 20, 45);
         Near(Vector3.up, body.transform.up);
     }

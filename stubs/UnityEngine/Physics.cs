@@ -7,6 +7,7 @@ namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum CollisionDetectionMode { ContinuousDynamic }
+    // Bits as in Unity: FreezePosition X, Y, Z are 2, 4, 8; FreezeRotation X, Y, Z are 16, 32, 64.
     public enum RigidbodyConstraints { FreezeRotationX = 16, FreezeRotationZ = 64 }
     public enum ConfigurableJointMotion { Locked }
 
@@ -28,7 +29,7 @@ namespace UnityEngine
         public Transform transform => collider?.transform;
     }
 
-    // Shapes are tested in their transform's space: boxes as oriented boxes, spheres as spheres. No contacts are simulated.
+    // Shapes are tested in their transform's space: boxes as oriented boxes, spheres as spheres. The only contact is Rigidbody's resting one.
     public abstract class Collider : Component
     {
         public bool enabled = true, isTrigger;
@@ -36,6 +37,20 @@ namespace UnityEngine
         public abstract Bounds bounds { get; }
         public abstract Vector3 ClosestPoint(Vector3 position);
         internal abstract bool Hit(Vector3 o, Vector3 d, float r, out float t, out Vector3 n);
+
+        // The points a resting contact holds up: a box's corners, a sphere's lowest point.
+        internal abstract IEnumerable<Vector3> Bottom();
+
+        // How far p must rise to leave this collider (0 when outside).
+        internal float Depth(Vector3 p)
+        {
+            if ((ClosestPoint(p) - p).sqrMagnitude > 1e-8f)
+            {
+                return 0;
+            }
+            float top = bounds.max.y + 0.01f;
+            return Hit(new Vector3(p.x, top, p.z), Vector3.down, 0, out float t, out _) ? Mathf.Max(top - t - p.y, 0) : 0;
+        }
     }
 
     public class BoxCollider : Collider
@@ -61,6 +76,14 @@ namespace UnityEngine
                 p[i] = Mathf.Clamp(p[i], -size[i] / 2, size[i] / 2);
             }
             return transform.TransformPoint(center + p);
+        }
+
+        internal override IEnumerable<Vector3> Bottom()
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                yield return transform.TransformPoint(center + Vector3.Scale(size / 2, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1)));
+            }
         }
 
         internal override bool Hit(Vector3 o, Vector3 d, float r, out float t, out Vector3 n)
@@ -112,6 +135,11 @@ namespace UnityEngine
             return d.magnitude <= Radius ? position : Center + d.normalized * Radius;
         }
 
+        internal override IEnumerable<Vector3> Bottom()
+        {
+            yield return Center + Vector3.down * Radius;
+        }
+
         internal override bool Hit(Vector3 o, Vector3 d, float r, out float t, out Vector3 n)
         {
             Vector3 m = o - Center;
@@ -125,6 +153,7 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
+        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         // Hits of a ray (r = 0) or a swept sphere; a ray starting inside a collider misses it, a sphere overlapping at the start hits at distance 0.
         static IEnumerable<RaycastHit> Cast(Vector3 o, Vector3 d, float r, float max, int mask)
@@ -169,7 +198,7 @@ namespace UnityEngine
         }
     }
 
-    // Plain bodies: no gravity, no contacts; the inertia tensor is taken as (mass, mass, mass).
+    // Plain bodies: gravity and a resting contact on static colliders, no other contacts; the inertia tensor is taken as (mass, mass, mass).
     public class Rigidbody : Component
     {
         public float mass = 1, linearDamping, angularDamping = 0.05f;
@@ -219,19 +248,56 @@ namespace UnityEngine
             }
         }
 
-        // One fixed step: damping, then velocity moves and turns the body (angular speed capped at Unity's default 50 rad/s).
+        // One fixed step: gravity, damping, the constraints, then velocity moves and turns the body (angular speed capped at Unity's default
+        // 50 rad/s), and the resting contact.
         internal void Step(float dt)
         {
             if (isKinematic)
             {
                 return;
             }
+            if (useGravity)
+            {
+                linearVelocity += Physics.gravity * dt;
+            }
             linearVelocity *= 1 / (1 + linearDamping * dt);
             angularVelocity = Vector3.ClampMagnitude(angularVelocity * (1 / (1 + angularDamping * dt)), 50);
+            for (int i = 0; i < 3; i++)
+            {
+                if (((int)constraints & 2 << i) != 0)
+                {
+                    linearVelocity[i] = 0;
+                }
+                if (((int)constraints & 16 << i) != 0)
+                {
+                    angularVelocity[i] = 0;
+                }
+            }
             position += linearVelocity * dt;
             if (angularVelocity != Vector3.zero)
             {
                 rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * rotation;
+            }
+            Rest();
+        }
+
+        // A body whose own solid colliders sink into a static solid one (no body, or a kinematic one, outside its own hierarchy)
+        // is pushed back out upward and loses its downward speed: no bounce, no friction.
+        void Rest()
+        {
+            Collider[] all = Object.FindObjectsByType<Collider>(FindObjectsSortMode.None);
+            float lift = 0;
+            foreach (Collider own in all.Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == this))
+            {
+                foreach (Collider c in all.Where(c => c.enabled && !c.isTrigger && c.transform.root != transform.root && !(c.attachedRigidbody?.isKinematic == false)))
+                {
+                    lift = own.Bottom().Aggregate(lift, (l, p) => Mathf.Max(l, c.Depth(p)));
+                }
+            }
+            if (lift > 0)
+            {
+                position += Vector3.up * lift;
+                linearVelocity.y = Mathf.Max(linearVelocity.y, 0);
             }
         }
     }
