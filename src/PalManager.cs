@@ -8,6 +8,7 @@ public class PalManager : MonoBehaviour
 
     private NavMeshAgent agent;
     private PalBehaviour[] stopped;
+    private bool isGrabed;
 
     private void Start()
     {
@@ -16,6 +17,11 @@ public class PalManager : MonoBehaviour
 
     public void BeGrabed()
     {
+        if (isGrabed)
+        {
+            return;
+        }
+        isGrabed = true;
         agent.enabled = false;
         Bone.isKinematic = false;
         stopped = System.Array.FindAll(GetComponents<PalBehaviour>(), b => b.enabled);
@@ -27,6 +33,7 @@ public class PalManager : MonoBehaviour
 
     public void BeDroped()
     {
+        isGrabed = false;
         Bone.isKinematic = true;
         agent.enabled = true;
         foreach (PalBehaviour b in stopped)

@@ -6,17 +6,23 @@ public class RagdollControl : MonoBehaviour
 
     private PlayerMove PlayerMove;
     private Rigidbody rb;
+    private FaceControl Face;
 
     private void Start()
     {
         PlayerMove = GetComponent<PlayerMove>();
         rb = GetComponent<Rigidbody>();
+        Face = GetComponentInChildren<FaceControl>();
     }
 
     public void RagdollOn(Vector3 force)
     {
         PlayerMove.enabled = false;
         rb.AddForce(force, ForceMode.VelocityChange);
+        if (Face != null)
+        {
+            Face.MakeDizzyEyes();
+        }
         CancelInvoke(nameof(RagdollOff));
         Invoke(nameof(RagdollOff), recoverTime);
     }
@@ -24,5 +30,9 @@ public class RagdollControl : MonoBehaviour
     private void RagdollOff()
     {
         PlayerMove.enabled = true;
+        if (Face != null)
+        {
+            Face.StartRecover(recoverTime);
+        }
     }
 }

@@ -213,6 +213,29 @@ public class MansionTests : SceneTest
         Assert.Equal("Stunned again!", Said(m.Actor));
     }
 
+    // The golem's blow makes the player's face circle its eyes; when control comes back its lids are lowered for the recover time, then rest.
+    [Fact]
+    public void GolemBlowMakesPlayerFaceDizzyThenRecover()
+    {
+        Material eye = new Material(Shader.Find("Lit")), lid = new Material(Shader.Find("Lit"));
+        GameObject face = Level.Make("Face", level.Control.Head, Vector3.zero);
+        Level.Make("EyeTarget", face.transform, Vector3.forward);
+        Level.Set(face.AddComponent<FaceControl>(), "LeftEye", eye, "RightEye", eye, "EyeLid", lid);
+        var m = new Mansion(level);
+        m.Golem.SetActive(true);
+        HostLoop.Run(0.1f);
+        m.Golem.SendMessage("RightAtack", 1);
+        m.Hands[1].SendMessage("OnTriggerEnter", level.Player.GetComponent<Collider>());
+        HostLoop.Run(1);
+        Assert.Equal(0.05f, eye.mainTextureOffset.magnitude, 3);
+        HostLoop.Run(1.6f);
+        Assert.True(level.Move.enabled);
+        Assert.Equal(Vector2.zero, eye.mainTextureOffset);
+        Assert.Equal(0.06f, lid.mainTextureOffset.y, 3);
+        HostLoop.Run(5);
+        Assert.Equal(0, lid.mainTextureOffset.y);
+    }
+
     [Fact]
     public void GolemCorePulledThreeTimesShutsItDownAndCalmsFaces()
     {

@@ -59,6 +59,21 @@ public class PalTests : SceneTest
         Assert.True(Vector3.Dot(m.Pal.GetComponent<NavMeshAgent>().velocity, m.Pal.transform.position - m.Golem.transform.position) > 0);
     }
 
+    // Both of the golem's hands meeting the pal in one grab window grab it once: dropped by a stun, it runs from the golem again.
+    [Fact]
+    public void PalGrabbedByBothHandsRunsAgainWhenDropped()
+    {
+        PlayerPrefs.SetInt("MansonCheckpoint", 2);
+        var m = new Mansion(level);
+        HostLoop.Run(2.1f);
+        m.Grab();
+        m.Hands[1].SendMessage("OnTriggerEnter", m.Pal.GetComponent<Collider>());
+        m.Hit(20);
+        Assert.True(m.Pal.GetComponent<PalInDanger>().enabled);
+        HostLoop.Run(0.5f);
+        Assert.True(Vector3.Dot(m.Pal.GetComponent<NavMeshAgent>().velocity, m.Pal.transform.position - m.Golem.transform.position) > 0);
+    }
+
     // A match lying ahead: black head (child 0), fire with its sound (child 1), smoke.
     static Match Match()
     {
