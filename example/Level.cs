@@ -97,6 +97,8 @@ public class Level
 
         l.Initializer = Add<GameInitializer>(Make("GameInitializer", null, Vector3.zero), "PlayerRB", l.Body, "whiteScreen", l.WhiteScreen);
         l.Menu = Add<MenuManager>(Make("MenuManager", null, Vector3.zero), "PauseScreen", l.PauseScreen, "SensitivitySlider", l.Slider, "AutoScrollToggle", l.Toggle);
+        l.Slider.value = 1;
+        l.Slider.onValueChanged.AddListener(l.Pivot.SetSensitivity);
 
         foreach (Component c in new Component[] { l.Checkpoints[0], l.Checkpoints[1], l.Checkpoints[2], l.Ground.transform, p.transform, pivot.transform, l.Pickables[0], l.Pickables[1], l.Initializer, l.Menu })
         {

@@ -4,11 +4,17 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-// The host's part: builds the first level, holds the keys named on the command line (w, shift, space, esc, mouse0, mouse1...)
-// and runs the loop for four seconds of game time, printing every half second.
+// The host's part: builds the first level, holds the keys named on the command line (w, shift, space, esc, mouse0, mouse1...),
+// moves the mouse each frame for "right" or "left", and runs the loop for four seconds of game time, printing every half second.
 Level level = Level.Build();
+float mouseX = 0;
 foreach (string key in args.Select(a => a.ToLowerInvariant()))
 {
+    if (key == "right" || key == "left")
+    {
+        mouseX += key == "right" ? 2 : -2;
+        continue;
+    }
     InputControl control = key switch
     {
         "mouse0" => Mouse.current["leftButton"],
@@ -26,6 +32,7 @@ bool[] stepping = new bool[hooves.Length];
 int steps = 0;
 for (int frame = 1; frame <= 240; frame++)
 {
+    Mouse.current["delta/x"].Set(mouseX);
     HostLoop.Frame();
     for (int i = 0; i < hooves.Length; i++)
     {
@@ -40,7 +47,7 @@ for (int frame = 1; frame <= 240; frame++)
         string gait = speed > 6 ? "gallop" : speed > 3 ? "trot" : "walk";
         bool resting = Physics.Raycast(p, Vector3.down, out RaycastHit hit, 2, 1) && hit.distance < 1.1f && Mathf.Abs(level.Body.linearVelocity.y) < 0.1f;
         string lifted = string.Join(", ", level.Pickables.Where(o => o.isPicked()).Select(o => o.name + " " + F(o.transform.position)));
-        Console.WriteLine($"t={Time.time:F1}s player at {F(p)}, {(resting ? "resting on" : "off")} the ground ({hit.distance:F2} above); speed {speed:F1}, {gait}, "
+        Console.WriteLine($"t={Time.time:F1}s camera turned {level.Pivot.transform.rotation.eulerAngles.y:F0}°, player at {F(p)}, {(resting ? "resting on" : "off")} the ground ({hit.distance:F2} above); speed {speed:F1}, {gait}, "
             + $"{steps} hoof steps (stepping: {string.Join(" ", hooves.Where(h => h.lerp < 1).Select(h => h.name).DefaultIfEmpty("none"))}); "
             + $"levitates {(lifted == "" ? "nothing" : lifted)}; says \"{level.Speech.GetComponent<TMP_Text>().text}\"");
     }

@@ -15,6 +15,7 @@ public class MyControls
             .With("Right", "<Keyboard>/d");
         move.AddBinding("<Gamepad>/leftStick");
 
+        m_PlayerControl.AddAction("Look", InputActionType.Value, "<Mouse>/delta");
         m_PlayerControl.AddAction("Run", InputActionType.Button, "<Keyboard>/leftShift").AddBinding("<Gamepad>/leftStickPress");
         m_PlayerControl.AddAction("Pause", InputActionType.Button, "<Keyboard>/escape").AddBinding("<Gamepad>/start");
         m_PlayerControl.AddAction("Pick", InputActionType.Button, "<Mouse>/leftButton").AddBinding("<Gamepad>/rightTrigger");
@@ -58,6 +59,7 @@ public class MyControls
         }
 
         public InputAction Move => m_Wrapper.m_PlayerControl.FindAction("Move");
+        public InputAction Look => m_Wrapper.m_PlayerControl.FindAction("Look");
         public InputAction Run => m_Wrapper.m_PlayerControl.FindAction("Run");
         public InputAction Pause => m_Wrapper.m_PlayerControl.FindAction("Pause");
         public InputAction Pick => m_Wrapper.m_PlayerControl.FindAction("Pick");

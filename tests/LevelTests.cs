@@ -82,6 +82,30 @@ public class LevelTests : SceneTest
         Assert.Equal(0, PlayerPrefs.GetInt("isAutoScrollEnabled"));
     }
 
+    // The slider at 2 makes the same mouse movement turn the camera twice as far as at 1, is saved and shown again after a reload;
+    // paused, the mouse turns nothing.
+    [Fact]
+    public void SensitivitySliderScalesLookAndPauseStopsIt()
+    {
+        Level l = Level.Build();
+        HostLoop.Frame();
+        PlayerTests.Look(10, 10);
+        float once = l.Pivot.transform.rotation.eulerAngles.y;
+        l.Slider.value = 2;
+        Assert.Equal(2, PlayerPrefs.GetFloat("SensitivityModifier"));
+        PlayerTests.Look(10, 10);
+        Assert.Equal(3 * once, l.Pivot.transform.rotation.eulerAngles.y, 1);
+
+        Press(Keyboard.current["escape"]);
+        PlayerTests.Look(10, 10);
+        Assert.Equal(3 * once, l.Pivot.transform.rotation.eulerAngles.y, 1);
+        l.Menu.RestartFromCheckpoint();
+        HostLoop.Frame();
+        l = Level.Build();
+        HostLoop.Frame();
+        Assert.Equal(2, l.Slider.value);
+    }
+
     [Fact]
     public void MenuButtonsUnpauseAndLoad()
     {

@@ -51,6 +51,35 @@ public class PlayerTests : SceneTest
         Assert.True(Flat(l.Body.linearVelocity) > 6);
     }
 
+    // Moves the mouse by dx each frame, for that many frames.
+    internal static void Look(float dx, int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Mouse.current["delta/x"].Set(dx);
+            HostLoop.Frame();
+        }
+    }
+
+    // Job 4's look: the mouse moved right turns the camera right; W then walks that way; Pick takes the crate on that side, which follows the aim.
+    [Fact]
+    public void LookTurnsCameraForWalkAndAim()
+    {
+        Look(10, 10);
+        Assert.Equal(15, l.Pivot.transform.rotation.eulerAngles.y, 1);
+        Hold("w");
+        HostLoop.Run(0.5f);
+        Hold("w", 0);
+        Assert.InRange(l.Body.rotation.eulerAngles.y, 5, 20);
+        Assert.True(l.Body.position.x > 0.1f && l.Body.position.z > 0.5f);
+        Hold("leftButton");
+        HostLoop.Frame();
+        Assert.True(l.Pickables[1].isPicked() && !l.Pickables[0].isPicked());
+        Look(10, 30);
+        HostLoop.Run(1);
+        Assert.True(l.Pickables[1].transform.position.x > 4, l.Pickables[1].transform.position.ToString());
+    }
+
     // Job 4's floor follower: a part under the body turns its up to the slope beneath it.
     [Fact]
     public void FloorFollowerTiltsToSlope()

@@ -14,6 +14,15 @@ namespace UnityEngine.Events
         {
         }
     }
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent<T0>
+    {
+        UnityAction<T0> calls;
+        public void AddListener(UnityAction<T0> call) => calls += call;
+        public void Invoke(T0 arg0) => calls?.Invoke(arg0);
+    }
 }
 
 namespace UnityEngine.UI
@@ -27,9 +36,28 @@ namespace UnityEngine.UI
     {
     }
 
+    // Setting a new value calls onValueChanged, as moving the slider does.
     public class Slider : Behaviour
     {
-        public float value { get; set; }
+        public class SliderEvent : Events.UnityEvent<float>
+        {
+        }
+
+        float current;
+        public SliderEvent onValueChanged { get; } = new SliderEvent();
+
+        public float value
+        {
+            get => current;
+            set
+            {
+                if (current != value)
+                {
+                    current = value;
+                    onValueChanged.Invoke(value);
+                }
+            }
+        }
     }
 
     public class Toggle : Behaviour
