@@ -191,9 +191,10 @@ namespace UnityEngine
 
         internal static void Step(float dt)
         {
+            Collider[] colliders = Object.FindObjectsByType<Collider>(FindObjectsSortMode.None);
             foreach (Rigidbody rb in Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None))
             {
-                rb.Step(dt);
+                rb.Step(dt, colliders);
             }
         }
     }
@@ -250,7 +251,7 @@ namespace UnityEngine
 
         // One fixed step: gravity, damping, the constraints, then velocity moves and turns the body (angular speed capped at Unity's default
         // 50 rad/s), and the resting contact.
-        internal void Step(float dt)
+        internal void Step(float dt, Collider[] colliders)
         {
             if (isKinematic)
             {
@@ -278,18 +279,19 @@ namespace UnityEngine
             {
                 rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * rotation;
             }
-            Rest();
+            Rest(colliders);
         }
 
         // A body whose own solid colliders sink into a static solid one (no body, or a kinematic one, outside its own hierarchy)
         // is pushed back out upward and loses its downward speed: no bounce, no friction.
-        void Rest()
+        void Rest(Collider[] colliders)
         {
-            Collider[] all = Object.FindObjectsByType<Collider>(FindObjectsSortMode.None);
+            Collider[] solid = colliders.Where(c => c.enabled && !c.isTrigger).ToArray();
+            Collider[] statics = solid.Where(c => c.transform.root != transform.root && !(c.attachedRigidbody?.isKinematic == false)).ToArray();
             float lift = 0;
-            foreach (Collider own in all.Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == this))
+            foreach (Collider own in solid.Where(c => c.attachedRigidbody == this))
             {
-                foreach (Collider c in all.Where(c => c.enabled && !c.isTrigger && c.transform.root != transform.root && !(c.attachedRigidbody?.isKinematic == false)))
+                foreach (Collider c in statics)
                 {
                     lift = own.Bottom().Aggregate(lift, (l, p) => Mathf.Max(l, c.Depth(p)));
                 }
