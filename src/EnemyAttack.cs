@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -35,6 +36,7 @@ public class EnemyAttack : MonoBehaviour
 
     private float holdTimer = 0f;
     private int grabbedPartsCount = 0;
+    private readonly HashSet<ConfigurableJoint> loosenedJoints = new HashSet<ConfigurableJoint>();
 
     void OnEnable()
     {
@@ -149,6 +151,9 @@ public class EnemyAttack : MonoBehaviour
 
     private IEnumerator TemporaryLosenJoint(ConfigurableJoint joint)
     {
+        if (!loosenedJoints.Add(joint))
+            yield break;
+
         JointDrive drive = joint.xDrive;
         float oldSpring = drive.positionSpring;
         drive.positionSpring = oldSpring * 0.1f;
@@ -162,6 +167,7 @@ public class EnemyAttack : MonoBehaviour
         joint.xDrive = drive;
         joint.yDrive = drive;
         joint.zDrive = drive;
+        loosenedJoints.Remove(joint);
     }
 
     private void ApplyGlobalShake(float intensity)

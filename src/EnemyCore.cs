@@ -88,6 +88,7 @@ public class EnemyCore : MonoBehaviour
         {
             EnemySounds.ReleaseCore();
             defeated++;
+            currentStability = stability;
             if(defeated >= 3)
             {
                 Extract();
@@ -139,7 +140,7 @@ public class EnemyCore : MonoBehaviour
         rb.AddForce(releaseDir * 5f, ForceMode.Impulse);
 
         OnCoreExtracted?.Invoke();
-        FindAnyObjectByType<EnemyManager>().ShutDown();
+        EnemyManager.ShutDown();
         Debug.Log("Ядро вырвано!");
     }
 }

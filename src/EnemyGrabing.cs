@@ -24,6 +24,7 @@ public class EnemyGrabing : MonoBehaviour
     private bool isRightHolding;
     private int holdingHandID;
     private bool sending;
+    private PalManager palPair;
 
     public bool isSending { get { return sending; } }
     public bool Grab { get { return grab; } } 
@@ -100,7 +101,7 @@ public class EnemyGrabing : MonoBehaviour
 
     public void Grabed()
     {
-        PalManager palPair = Target.GetComponent<PalManager>();
+        palPair = Target.GetComponent<PalManager>();
         palPair.BeGrabed();
         Rigidbody PalRB = palPair.Bone;
 
@@ -124,9 +125,9 @@ public class EnemyGrabing : MonoBehaviour
 
     public void Drop()
     {
-        if (Target.CompareTag("Pal"))
+        if (isHold)
         {
-            Target.GetComponent<PalManager>().BeDroped();
+            palPair.BeDroped();
             EnemyHands[holdingHandID].Detach();
             isHold = false;
             sending = false;

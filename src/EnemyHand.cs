@@ -32,6 +32,11 @@ public class EnemyHand : MonoBehaviour
 
 
 
+    void Awake()
+    {
+        isRight = TargetPoint.name[0] == 'R';
+    }
+
     void OnEnable()
     {
         GetComponent<PickableObject>().OnObjectPicked += Picked;
@@ -66,7 +71,6 @@ public class EnemyHand : MonoBehaviour
         EnemyManager = transform.root.GetComponent<EnemyManager>();
         EnemySounds = transform.root.GetComponent<EnemySounds>();
         EnemyRB = transform.root.GetComponent<Rigidbody>();
-        isRight = TargetPoint.name[0] == 'R';
     }
 
     private void FixedUpdate()

@@ -133,6 +133,9 @@ public class EnemyManager : MonoBehaviour
             case EnemyStates.AttackTarget:
                 EnemyAttack.SetTarget(null);
                 break;
+            case EnemyStates.GrabTarget:
+                EnemyGrabing.isWorking = false;
+                break;
             case EnemyStates.HoldTarget:
                 State = EnemyStates.HoldTarget;
                 break;
@@ -337,13 +340,13 @@ public class EnemyManager : MonoBehaviour
     public void ShatterGolem()
     {
         ConfigurableJoint[] joints = GetComponentsInChildren<ConfigurableJoint>();
+        Rigidbody[] rbs = GetComponentsInChildren<Rigidbody>();
         foreach (ConfigurableJoint j in joints)
         {
             Destroy(j);
             j.transform.SetParent(null);
         }
 
-        Rigidbody[] rbs = GetComponentsInChildren<Rigidbody>();
         foreach (Rigidbody r in rbs)
         {
             r.isKinematic = false;

@@ -168,7 +168,7 @@ public class EnemyPhysics : MonoBehaviour
 
     void OnCollisionEnter(Collision collision)
     {
-        if(collision.rigidbody)
+        if(collision.rigidbody && !broken)
         {
             if(collision.relativeVelocity.magnitude * collision.rigidbody.mass >= 30f)
             {

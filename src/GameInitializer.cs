@@ -28,7 +28,7 @@ public class GameInitializer : MonoBehaviour
 
         whiteScreen.color = new Color(1f, 1f, 1f, 1f);
 
-        if (PlayerPrefs.HasKey("LastCheckpoint"))
+        if (PlayerPrefs.HasKey("LastCheckpoint") || StartCheckpoint != -1)
         {
             int lastCheckpointID = PlayerPrefs.GetInt("LastCheckpoint");
             if (StartCheckpoint != -1)

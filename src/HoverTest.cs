@@ -53,7 +53,7 @@ public class HoverTest : MonoBehaviour
             float power = Height / Vector3.Distance(hit.point, Point);
             if (Vector3.Distance(hit.point, Point) > Height)
             {
-                power = Vector3.Distance(hit.point, Point) - Height;
+                power = 1 - (Vector3.Distance(hit.point, Point) - Height);
             }
             print(id.ToString() + ": " + power.ToString());
             rig.AddForceAtPosition((Vector3.up * UpForce) * power, Point, ForceMode.Force);

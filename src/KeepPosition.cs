@@ -25,7 +25,7 @@ public class KeepPosition : MonoBehaviour
 
              return hit.point;
         }
-        return Vector3.zero;
+        return transform.position - Vector3.up * distance;
     }
 
 }

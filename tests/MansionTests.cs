@@ -104,13 +104,13 @@ internal class Mansion
     internal void Hit(float impulse) =>
         Golem.SendMessage("OnCollisionEnter", new Collision(Stool, -Vector3.forward, Golem.transform.position + Golem.transform.forward, -Vector3.forward * impulse));
 
-    // The player picks the core ahead, scrolls it toward itself, and lets go.
-    internal static void Pull()
+    // The player picks the core ahead, scrolls it toward itself (all the way by default), holds it, and lets go.
+    internal static void Pull(float scroll = -120, float hold = 0.5f)
     {
         Mouse.current["leftButton"].Set(1);
         HostLoop.Frame();
-        Mouse.current["scroll"].Set(-120);
-        HostLoop.Run(0.5f);
+        Mouse.current["scroll"].Set(scroll);
+        HostLoop.Run(hold);
         Mouse.current["leftButton"].Set(0);
         HostLoop.Run(2);
     }
@@ -177,6 +177,14 @@ public class MansionTests : SceneTest
         float far = Vector3.Distance(m.Golem.transform.position, m.Deploy.position);
         HostLoop.Run(2);
         Assert.True(Vector3.Distance(m.Golem.transform.position, m.Deploy.position) < far - 5);
+
+        // Sent on to a point, then let go.
+        EnemyGrabing grabing = m.Golem.GetComponent<EnemyGrabing>();
+        grabing.SendTarget(m.Deploy);
+        grabing.Drop();
+        HostLoop.Frame();
+        Assert.DoesNotContain(m.Hands, h => h.GetComponents<ConfigurableJoint>().Any(j => j.connectedBody == m.Pal.Bone));
+        Assert.True(m.Pal.GetComponent<NavMeshAgent>().enabled);
     }
 
     [Fact]
@@ -236,22 +244,35 @@ public class MansionTests : SceneTest
         Assert.Equal(0, lid.mainTextureOffset.y);
     }
 
+    // The first pull, begun as the grab reaches out, holds the core short of the rip distance until its stability is worn away: the golem
+    // turns to attack and its rig stops reaching for the pal. The next pull starts from full stability. Joints don't hold in the stand-in,
+    // so the head's gravity is off until the golem shatters.
     [Fact]
     public void GolemCorePulledThreeTimesShutsItDownAndCalmsFaces()
     {
         var m = new Mansion(level);
+        Rigidbody head = m.Golem.transform.Find("Head").GetComponent<Rigidbody>();
+        head.useGravity = false;
         m.Golem.SetActive(true);
         m.Faces[0].Scaried = true;
         HostLoop.Run(0.1f);
-        Mansion.Pull();
+        m.Golem.SendMessage("Grabing", 1);
+        Mansion.Pull(-5.5f, 3.8f);
         Assert.Equal("Its core came loose!", Said(m.Actor));
         Assert.False(m.Core.isPicked());
+        Transform rig = m.Golem.transform.Find("LeftTarget");
+        rig.localPosition = Vector3.zero;
+        HostLoop.Frame();
+        Assert.Equal(Vector3.zero, rig.localPosition);
+        Mansion.Pull(-4, 1);
+        Assert.Equal("Its core came loose!", Said(m.Actor));
         Mansion.Pull();
         Assert.Equal("The core is almost out!", Said(m.Actor));
         Assert.False(PlayerPrefs.HasKey("Defeated"));
         Mansion.Pull();
         Assert.Equal("It's over.", Said(m.Actor));
         Assert.Equal(1, PlayerPrefs.GetInt("Defeated"));
+        Assert.True(head.useGravity);
         Assert.False(m.Faces[0].Scaried);
     }
 }

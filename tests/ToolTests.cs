@@ -178,12 +178,13 @@ public class ToolTests : SceneTest
         Assert.False((bool)Field(maker, "MakeIT"));
     }
 
+    // Its four points' lift (UpForce at its start height) is set for its mass of 1; a jump comes back.
     [Fact]
     public void HoverTestHoldsHeightAndAxesPushAndTurnBody()
     {
         Ground(0);
         Add<Camera>(new Vector3(0, 3, -10)).tag = "MainCamera";
-        var body = Add<HoverTest>(Vector3.up, typeof(Rigidbody)).GetComponent<Rigidbody>();
+        var body = Add<HoverTest>(Vector3.up, typeof(Rigidbody), "UpForce", 9.81f / 4).GetComponent<Rigidbody>();
         HostLoop.Run(3);
         Assert.InRange(body.position.y, 0.95f, 1.05f);
         Keyboard.current["w"].Set(1);
@@ -194,5 +195,8 @@ public class ToolTests : SceneTest
         Assert.InRange(body.position.y, 0.95f, 1.05f);
         Assert.InRange(body.rotation.eulerAngles.y, 20, 45);
         Near(Vector3.up, body.transform.up);
+        body.linearVelocity += Vector3.up * 4;
+        HostLoop.Run(3);
+        Assert.InRange(body.position.y, 0, 3);
     }
 }
