@@ -170,7 +170,8 @@ public class MansionTests : SceneTest
         HostLoop.Run(0.1f);
         Assert.True(m.Golem.GetComponent<Animator>().GetBool("Grab"));
         m.Grab();
-        Assert.Contains(m.Hands, h => h.GetComponents<ConfigurableJoint>().Any(j => j.connectedBody == m.Pal.Bone));
+        Predicate<EnemyHand> holdsPal = h => h.GetComponents<ConfigurableJoint>().Any(j => j.connectedBody == m.Pal.Bone);
+        Assert.Contains(m.Hands, holdsPal);
         Assert.False(m.Pal.GetComponent<NavMeshAgent>().enabled);
         Assert.False(m.Pal.GetComponent<PalWandering>().enabled);
         Assert.Equal("Let her go!", Said(m.Actor));
@@ -183,7 +184,7 @@ public class MansionTests : SceneTest
         grabing.SendTarget(m.Deploy);
         grabing.Drop();
         HostLoop.Frame();
-        Assert.DoesNotContain(m.Hands, h => h.GetComponents<ConfigurableJoint>().Any(j => j.connectedBody == m.Pal.Bone));
+        Assert.DoesNotContain(m.Hands, holdsPal);
         Assert.True(m.Pal.GetComponent<NavMeshAgent>().enabled);
     }
 
