@@ -144,7 +144,7 @@ public class EnemyAttack : MonoBehaviour
             }
         }
 
-        Component player = FindAnyObjectByType<PlayerMove>();
+        PlayerMove player = FindAnyObjectByType<PlayerMove>();
         Vector3 throwDir = player.transform.position - transform.position;
         player.GetComponent<Rigidbody>().AddForce(throwDir.normalized * 20f, ForceMode.Impulse);
     }

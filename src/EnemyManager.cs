@@ -148,16 +148,14 @@ public class EnemyManager : MonoBehaviour
                 Target = PlayerTarget;
                 EnemySounds.PlayLow();
                 EnemySounds.PlayRandomNoise();
-                Transform pHead = Target.GetComponent<PlayerControl>().Head;
-                EnemyFace.SetFollowTarget(pHead);
+                EnemyFace.SetFollowTarget(Target.GetComponent<PlayerControl>().Head);
                 break;
 
             case EnemyStates.GrabTarget:
                 Target = SweetieTarget;
                 EnemySounds.PlayMedium();
                 EnemySounds.PlayRandomNoise();
-                Transform pHead2 = Target.GetComponent<PalManager>().Head;
-                EnemyFace.SetFollowTarget(pHead2);
+                EnemyFace.SetFollowTarget(Target.GetComponent<PalManager>().Head);
                 break;
 
             case EnemyStates.HoldTarget:

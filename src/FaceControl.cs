@@ -126,10 +126,7 @@ public class FaceControl : MonoBehaviour
         float X = Mathf.Cos(angle) * maxOffset;
         float Y = Mathf.Sin(angle) * maxOffset;
         RightEye.mainTextureOffset = new Vector2(X, Y);
-
-        float XX = Mathf.Cos(angle) * maxOffset;
-        float YY = -Mathf.Sin(angle) * maxOffset;
-        LeftEye.mainTextureOffset = new Vector2(XX, YY);
+        LeftEye.mainTextureOffset = new Vector2(X, -Y);
     }
 
     private System.Collections.IEnumerator Blinking()

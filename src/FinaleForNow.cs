@@ -19,7 +19,7 @@ public class FinaleForNow : MonoBehaviour
         float alpha = 0;
         while(alpha < 1)
         {
-            alpha += Time.deltaTime * 1;
+            alpha += Time.deltaTime;
             tempColor.a = Mathf.Clamp01(alpha);
             whiteScreen.color = tempColor;
             yield return null;

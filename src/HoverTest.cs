@@ -77,11 +77,11 @@ public class HoverTest : MonoBehaviour
 
         if (direction.magnitude > 0.1f)
         {
-            float rot = Mathf.Atan2(direction.x, direction.z) * 57.29578F;
+            float rot = Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
             Vector3 rotation = transform.rotation.eulerAngles;
 
             Vector3 camVec = Camera.main.transform.TransformDirection(Vector3.forward);
-            float cam = Mathf.Atan2(camVec.x, camVec.z) * 57.29578F;
+            float cam = Mathf.Atan2(camVec.x, camVec.z) * Mathf.Rad2Deg;
 
             rot += cam;
 
