@@ -52,9 +52,9 @@ public class BigEnemyPhysic : MonoBehaviour
 
         Core.isKinematic = true;
 
-        PickableObject[] pos = GetComponentsInChildren<PickableObject>();
+        PickableObject[] pickables = GetComponentsInChildren<PickableObject>();
 
-        foreach (var source in pos)
+        foreach (var source in pickables)
         {
             if (source != Core.GetComponent<PickableObject>())
             {

@@ -24,7 +24,7 @@ public class EnemyGrabing : MonoBehaviour
     private bool isRightHolding;
     private int holdingHandID;
     private bool sending;
-    private PalManager palPair;
+    private PalManager grabbedPal;
 
     public bool isSending { get { return sending; } }
     public bool Grab { get { return grab; } } 
@@ -101,9 +101,9 @@ public class EnemyGrabing : MonoBehaviour
 
     public void Grabed()
     {
-        palPair = Target.GetComponent<PalManager>();
-        palPair.BeGrabed();
-        Rigidbody PalRB = palPair.Bone;
+        grabbedPal = Target.GetComponent<PalManager>();
+        grabbedPal.BeGrabed();
+        Rigidbody PalRB = grabbedPal.Bone;
 
         float distance1 = Vector3.Distance(EnemyHands[0].transform.position, PalRB.transform.position);
         float distance2 = Vector3.Distance(EnemyHands[1].transform.position, PalRB.transform.position);
@@ -127,7 +127,7 @@ public class EnemyGrabing : MonoBehaviour
     {
         if (isHold)
         {
-            palPair.BeDroped();
+            grabbedPal.BeDroped();
             EnemyHands[holdingHandID].Detach();
             isHold = false;
             sending = false;

@@ -176,10 +176,10 @@ public class LevitationCtrl : MonoBehaviour
 
             float maxDistanceAllowed = 7f;
             
-            Vector3 target2 = Player.transform.position + Vector3.ClampMagnitude(distance, maxDistanceAllowed);
-            Vector3 target3 = Vector3.Lerp(Player.transform.position, target2, 0.3f);
+            Vector3 clampedTarget = Player.transform.position + Vector3.ClampMagnitude(distance, maxDistanceAllowed);
+            Vector3 focusPoint = Vector3.Lerp(Player.transform.position, clampedTarget, 0.3f);
 
-            cameraPivot.SetTargetPoint(target3);
+            cameraPivot.SetTargetPoint(focusPoint);
         }
         else
         {
@@ -349,12 +349,12 @@ public class LevitationCtrl : MonoBehaviour
                     {
                         float newdist = Vector3.Distance(P.transform.position, transform.position + cam.forward);
 
-                        RaycastHit[] hitlines1 = Physics.RaycastAll(transform.position + cam.forward, P.transform.position - (transform.position + cam.forward), newdist, LayerMask.GetMask("Default", "TransparentFX", "Water", "UI"));
+                        RaycastHit[] hitLines = Physics.RaycastAll(transform.position + cam.forward, P.transform.position - (transform.position + cam.forward), newdist, LayerMask.GetMask("Default", "TransparentFX", "Water", "UI"));
                         bool isblocked = false;
 
                         if (!P.throughWalls)
                         {
-                            foreach (RaycastHit blockhit in hitlines1)
+                            foreach (RaycastHit blockhit in hitLines)
                             {
                                 if (blockhit.transform != P.transform)
                                 {
@@ -440,15 +440,15 @@ public class LevitationCtrl : MonoBehaviour
                     {
                         float newdist = Vector3.Distance(P.transform.position, transform.position + cam.forward);
 
-                        RaycastHit[] hitlines1 = Physics.RaycastAll(transform.position + cam.forward, P.transform.position - (transform.position + cam.forward), newdist, LayerMask.GetMask("Default", "TransparentFX", "Water", "UI"));
+                        RaycastHit[] hitLines = Physics.RaycastAll(transform.position + cam.forward, P.transform.position - (transform.position + cam.forward), newdist, LayerMask.GetMask("Default", "TransparentFX", "Water", "UI"));
 
-                        if(hitlines1.Length > 0)
+                        if(hitLines.Length > 0)
                         {
                             bool isblocked = false;
 
                             if (!P.throughWalls)
                             {
-                                foreach (RaycastHit blockhit in hitlines1)
+                                foreach (RaycastHit blockhit in hitLines)
                                 {
                                     if (blockhit.transform != P.transform)
                                     {

@@ -173,11 +173,11 @@ public class PickableObject : MonoBehaviour
         cam.position = originalCamPos;
 
         // make thrusters dance - finall movement is a combination of  goal + additional push/pull 
-        Vector3 pp = cam.transform.position;
-        pp.y = transform.position.y;
-        pp -= transform.position;
-        pp = pp.normalized * AdditionalDistance;
-        goal -= pp;
+        Vector3 pushPull = cam.transform.position;
+        pushPull.y = transform.position.y;
+        pushPull -= transform.position;
+        pushPull = pushPull.normalized * AdditionalDistance;
+        goal -= pushPull;
 
         // cap distance so block wont go behind player
         Vector3 dirFromThis = goal - transform.position;

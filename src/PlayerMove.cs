@@ -108,15 +108,15 @@ public class PlayerMove : MonoBehaviour
         {
             float angle = Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
 
-            Vector3 camPosition = transform.rotation.eulerAngles;
+            Vector3 rotation = transform.rotation.eulerAngles;
 
             Vector3 cameraFlatDirection = Camera.main.transform.TransformDirection(Vector3.forward);
             float cameraFlatAngle = Mathf.Atan2(cameraFlatDirection.x, cameraFlatDirection.z) * Mathf.Rad2Deg;
             angle += cameraFlatAngle;
 
-            camPosition.y = angle;
+            rotation.y = angle;
 
-            transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(camPosition), Time.deltaTime * YawSpeed);
+            transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(rotation), Time.deltaTime * YawSpeed);
         }
     }
 
