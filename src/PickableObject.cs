@@ -194,7 +194,7 @@ public class PickableObject : MonoBehaviour
         Vector3 originalCamPos = cam.position;
         cam.position = Player.position;
 
-        // 1. find vector differece
+        // find vector differece
         Vector3 dif = point - cam.position;
         if(dif.magnitude < 0.001f) 
         { 
@@ -202,7 +202,7 @@ public class PickableObject : MonoBehaviour
             return Vector3.zero; 
         }
 
-        // 2. find camera orientatio ON XZ plane
+        // find camera orientatio ON XZ plane
         Vector3 goalCamForward = Vector3.ProjectOnPlane(cam.forward, Vector3.up).normalized;
         Vector3 goalCamRight = Vector3.ProjectOnPlane(cam.right, Vector3.up).normalized;
 
@@ -215,13 +215,13 @@ public class PickableObject : MonoBehaviour
         float x = Vector3.Dot(dif, goalCamRight);
         float z = Vector3.Dot(dif, goalCamForward);
 
-        // 1. Calculate the total height difference from Offset Pickup to the Point  in destination
-        // Part B: Solve for y (The true geometric difference)
+        // Calculate the total height difference from Offset Pickup to the Point  in destination
+        // Solve for y (The true geometric difference)
         float totalHeightDiff = point.y - cam.position.y;
         float lookingAt = cam.forward.y > 0 ? cam.forward.y * liftPower : cam.forward.y;
 
-        // Part B:  K = lookingAt * Z 
-        // Part C:  y_geometric = TotalDiff - K
+        // K = lookingAt * Z 
+        // y_geometric = TotalDiff - K
         // here we are cancelling the benfits of lift. 
         // we will add it again in placement in position - CalculateGoalPosition()
         float heightOfPickUp = totalHeightDiff - (lookingAt * z);

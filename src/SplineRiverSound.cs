@@ -15,10 +15,10 @@ public class SplineRiverSound : MonoBehaviour
 
     void Update()
     {
-        // 2. Находим ближайшую точку на пути реки к игроку
+        // Находим ближайшую точку на пути реки к игроку
         Vector3 closestPoint = GetClosestPointOnPath(player.position);
 
-        // 3. Перемещаем источник звука
+        // Перемещаем источник звука
         riverSource.transform.position = closestPoint;
     }
 
