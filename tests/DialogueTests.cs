@@ -13,7 +13,7 @@ public class DialogueTests : SceneTest
         return g.AddComponent<BoxCollider>();
     }
 
-    // Job 9: lines in the current language, on by themselves with auto-scroll, a line's action (SignTest's "stop" starts NPCTest's "Hey"),
+    // Dialogue: lines in the current language, on by themselves with auto-scroll, a line's action (SignTest's "stop" starts NPCTest's "Hey"),
     // the end of NPCTest's "First" sets SignTest.test so the sign no longer calls.
     [Fact]
     public void ConversationsChain()
@@ -90,7 +90,7 @@ public class DialogueTests : SceneTest
         Assert.Equal("", Said(actor));
     }
 
-    // Job 10: a picked door knob says "Locked" for 1 s; the last one starts "TheEnd".
+    // A picked door knob says "Locked" for 1 s; the last one starts "TheEnd".
     [Fact]
     public void DoorKnob()
     {
@@ -113,7 +113,7 @@ public class DialogueTests : SceneTest
         Assert.Equal("The door opens.", Said(actor));
     }
 
-    // Job 11: the pal (not the player) entering turns the final camera on and starts "GameOver", once.
+    // Game over: the pal (not the player) entering turns the final camera on and starts "GameOver", once.
     [Fact]
     public void GameOverOnce()
     {

@@ -14,7 +14,7 @@ public class LevelTests : SceneTest
         HostLoop.Frame();
     }
 
-    // Job 1: the saved checkpoint places the player, the white screen fades out, a checkpoint entered is saved, RestartLevel reloads.
+    // Level start: the saved checkpoint places the player, the white screen fades out, a checkpoint entered is saved, RestartLevel reloads.
     [Fact]
     public void LevelStartsAtSavedCheckpoint()
     {
@@ -56,7 +56,7 @@ public class LevelTests : SceneTest
         Assert.Equal("MansonFirst", SceneManager.GetActiveScene().name);
     }
 
-    // Job 2: saved settings restored at start; Escape opens and closes the pause screen; EnableAutoScroll saves.
+    // Pause menu: saved settings restored at start; Escape opens and closes the pause screen; EnableAutoScroll saves.
     [Fact]
     public void PauseMenuAndSettings()
     {
@@ -131,7 +131,7 @@ public class LevelTests : SceneTest
         }
     }
 
-    // Job 3: texts follow the saved language at start and the menu's switch (unknown id: English); a Mistake text follows the main menu only.
+    // Languages: texts follow the saved language at start and the menu's switch (unknown id: English); a Mistake text follows the main menu only.
     [Fact]
     public void Languages()
     {
@@ -161,7 +161,7 @@ public class LevelTests : SceneTest
         Assert.Equal("Yes", texts[1].text);
     }
 
-    // Job 12: the player entering the finale locks PlayerMove, fades to white and loads "MansonFirst".
+    // Finale: the player entering the finale locks PlayerMove, fades to white and loads "MansonFirst".
     [Fact]
     public void FinaleLoadsMansion()
     {

@@ -17,7 +17,7 @@ public class PlayerTests : SceneTest
 
     static void Hold(string key, float value = 1) => (key.EndsWith("Button") || key == "scroll" ? Mouse.current[key] : Keyboard.current[key]).Set(value);
 
-    // Job 4 (and the head's eyes): W pushes the body along the camera's direction, the hover lifts it back, the hooves step along (the rig riding them),
+    // Movement (and the head's eyes): W pushes the body along the camera's direction, the hover lifts it back, the hooves step along (the rig riding them),
     // the pivot follows, Run gallops.
     [Fact]
     public void MovesTurnsAndGallops()
@@ -61,7 +61,7 @@ public class PlayerTests : SceneTest
         }
     }
 
-    // Job 4's look: the mouse moved right turns the camera right; W then walks that way; Pick takes the crate on that side, which follows the aim.
+    // Look: the mouse moved right turns the camera right; W then walks that way; Pick takes the crate on that side, which follows the aim.
     [Fact]
     public void LookTurnsCameraForWalkAndAim()
     {
@@ -80,7 +80,7 @@ public class PlayerTests : SceneTest
         Assert.True(l.Pickables[1].transform.position.x > 4, l.Pickables[1].transform.position.ToString());
     }
 
-    // Job 4's floor follower: a part under the body turns its up to the slope beneath it.
+    // The floor follower: a part under the body turns its up to the slope beneath it.
     [Fact]
     public void FloorFollowerTiltsToSlope()
     {
@@ -91,7 +91,7 @@ public class PlayerTests : SceneTest
         Assert.True(Vector3.Angle(floor.transform.up, slope.up) < 1);
     }
 
-    // Job 5 (and the copies of issue 8): Pick takes a crate ahead, which follows the aim with its line while the pivot leans to it;
+    // Levitation (and the selection copies under the crate): Pick takes a crate ahead, which follows the aim with its line while the pivot leans to it;
     // letting go drops it.
     [Fact]
     public void PickFollowsAimAndDrops()
